@@ -1,0 +1,11 @@
+using UnityEngine;
+
+namespace DRARITEC.Common.Attributes
+{
+  /// <summary>
+  /// Carries no data and only marks a field.
+  /// </summary>
+  public class MinutesSecondsAttribute : PropertyAttribute
+  {
+  }
+}

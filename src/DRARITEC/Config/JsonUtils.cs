@@ -1,0 +1,30 @@
+using Newtonsoft.Json;
+using Newtonsoft.Json.Serialization;
+
+namespace DRARITEC.Config
+{
+    public static class JsonUtils
+    {
+        public static string GetJsonString(object input, 
+        TypeNameHandling typeNameHandling = TypeNameHandling.All, 
+        IContractResolver contractResolver = null)
+        {
+            var newSerializationSettings =
+                new JsonSerializerSettings {TypeNameHandling = typeNameHandling, ContractResolver = contractResolver};
+
+            var jsonString = JsonConvert.SerializeObject(input, Formatting.Indented, newSerializationSettings);
+            
+            return jsonString;
+        }
+
+        public static T GetObjectFromJson<T>(string input, 
+        TypeNameHandling typeNameHandling = TypeNameHandling.All, 
+        IContractResolver contractResolver = null)
+        {
+            var newSerializationSettings =
+                new JsonSerializerSettings {TypeNameHandling = typeNameHandling, ContractResolver = contractResolver};
+            
+            return JsonConvert.DeserializeObject<T>(input, newSerializationSettings);
+        }
+    }
+}

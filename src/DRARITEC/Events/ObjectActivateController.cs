@@ -1,0 +1,78 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using DRARITEC.Manipulation.Controllers;
+using DRARITEC.Manipulation.Drop;
+using DRARITEC.Manipulation.Interfaces;
+using UnityEngine;
+
+namespace DRARITEC.Events
+{
+  /// <summary>
+  /// Activates or deactivates the listed objects when an item named in Activators is accepted into
+  /// or rejected from this slot.
+  /// </summary>
+  [RequireComponent(typeof (SlotDropDetector))]
+  public class ObjectActivateController : MonoBehaviour
+  {
+    [SerializeField]
+    public GameObject[] Objects;
+    [SerializeField]
+    private IActivatable[] Activatables;
+    [SerializeField]
+    public String[] Activators;
+    private SlotDropDetector _slotDropDetector;
+
+    private void Start()
+    {
+      // Rebuilt from Objects, overwriting serialized values. It matches Objects in length and
+      // holds null where an object is missing or lacks IActivatable.
+      this.Activatables = new IActivatable[this.Objects.Length];
+      for (Int32 index = 0; index < this.Objects.Length; ++index)
+      {
+        GameObject gameObject = this.Objects[index];
+        if (!((UnityEngine.Object) gameObject == (UnityEngine.Object) null))
+        {
+          IActivatable activatable = gameObject.GetComponent<IActivatable>();
+          if (activatable != null)
+            this.Activatables[index] = activatable;
+        }
+      }
+      this._slotDropDetector = this.GetComponent<SlotDropDetector>();
+      // The RequireComponent attribute guarantees this component is present.
+      this._slotDropDetector.OnSlotAcceptCallback += new Action<SlotDropDetector, MovableObject>(this.OnDrop);
+      this._slotDropDetector.OnSlotRejectedCallback += new Action<SlotDropDetector, MovableObject>(this.OnReject);
+    }
+
+    private void OnReject(SlotDropDetector slotDropDetector, MovableObject movableObject)
+    {
+      // Exact name match, so an instance renamed with "(Clone)" does not match.
+      if (!((IEnumerable<String>) this.Activators).Contains<String>(movableObject.name))
+        return;
+      // The dropped item performs the change through IActivating, and items without it are
+      // ignored.
+      IActivating component = movableObject.GetComponent<IActivating>();
+      if (component == null)
+        return;
+      foreach (IActivatable activatable in this.Activatables)
+      {
+        if (activatable != null)
+          component.Dectivate(activatable);
+      }
+    }
+
+    private void OnDrop(SlotDropDetector slotDropDetector, MovableObject movableObject)
+    {
+      if (!((IEnumerable<String>) this.Activators).Contains<String>(movableObject.name))
+        return;
+      IActivating component = movableObject.GetComponent<IActivating>();
+      if (component == null)
+        return;
+      foreach (IActivatable activatable in this.Activatables)
+      {
+        if (activatable != null)
+          component.Activate(activatable);
+      }
+    }
+  }
+}

@@ -1,0 +1,27 @@
+using System;
+
+using UnityEngine;
+
+
+
+namespace DRARITEC.Unity.AnimationUtils
+{
+    [Serializable]
+    public class SpeedCurveParameters
+    {
+        [SerializeField]
+        public string AnimationName;
+
+        [SerializeField]
+        public AnimationCurve Curve;
+
+        public SpeedCurveParameters()
+        { }
+
+        public SpeedCurveParameters(string animationName, AnimationCurve curve)
+        {
+            AnimationName = animationName;
+            Curve = curve;
+        }
+    }
+}

@@ -1,0 +1,147 @@
+using System;
+using AppodealAds.Unity.Api;
+using AppodealAds.Unity.Common;
+using UnityEngine;
+
+namespace QuaroLor
+{
+  /// <summary>
+  /// Bridges Appodeal video ads to the Shown and Closed events. Both the rewarded and non-skippable
+  /// callbacks end in Closed.
+  /// </summary>
+  public class AppodealAdapter : MonoBehaviour, IExternalAdvertisingNetwork, IRewardedVideoAdListener, 
+    INonSkippableVideoAdListener
+  {
+    [SerializeField]
+    private string _freeAppKey;
+    [SerializeField]
+    private string _paidAppKey;
+    private bool _videoActuallyStarted;
+
+    public event Action Shown;
+
+    public event Action Closed;
+
+    public void Awake()
+    {
+      // Kept across scene loads so the SDK callbacks registered below keep reaching a live object.
+      DontDestroyOnLoad((UnityEngine.Object) this.gameObject);
+      Appodeal.disableLocationPermissionCheck();
+      // Listeners are set before initialize, so SDK events raised during start-up already have a
+      // receiver.
+      Appodeal.setRewardedVideoCallbacks((IRewardedVideoAdListener) this);
+      Appodeal.setNonSkippableVideoCallbacks((INonSkippableVideoAdListener) this);
+      // The same ad type value goes to initialize, isLoaded and show, so all three must change
+      // together.
+      int num = 128;
+      Debug.Log((object) ("[Appodeal] initialize: " + this._freeAppKey));
+      Appodeal.initialize(this._freeAppKey, num);
+    }
+
+    public void Init()
+    {
+    }
+
+    public bool TryToShowAd()
+    {
+      // Cleared before each attempt so a Shown callback from an earlier ad cannot satisfy this
+      // attempt's timeout.
+      this._videoActuallyStarted = false;
+      // Returns false without raising Shown when nothing is loaded or the SDK declines to show.
+      if (!this.CanShowVideo() || !Appodeal.show(128))
+        return false;
+      Action shown = this.Shown;
+      if (shown != null)
+        shown();
+      // If no Shown callback arrives within 5 seconds, Closed is raised anyway so callers waiting
+      // for it do not hang.
+      this.StartCoroutine(this.AntiHangTimer());
+      return true;
+    }
+
+    public bool CanShowAnything()
+    {
+      return this.CanShowVideo();
+    }
+
+    private bool CanShowVideo()
+    {
+      if (Appodeal.isLoaded(128))
+        return true;
+      Debug.Log((object) "[Appodeal] Skip video: Video not loaded");
+      return false;
+    }
+
+    private void NotifyClosed()
+    {
+      Action closed = this.Closed;
+      if (closed == null)
+        return;
+      closed();
+    }
+
+    private System.Collections.IEnumerator AntiHangTimer()
+    {
+      yield return (object) new WaitForSeconds(5f);
+      if (!this._videoActuallyStarted)
+      {
+        Debug.Log((object) "Ad not started after 5 seconds");
+        this.NotifyClosed();
+      }
+    }
+
+    void INonSkippableVideoAdListener.onNonSkippableVideoLoaded()
+    {
+      Debug.Log((object) "[Appodeal] Non-skippable video loaded");
+    }
+
+    void INonSkippableVideoAdListener.onNonSkippableVideoFailedToLoad()
+    {
+      Debug.Log((object) "[Appodeal] Non-skippable video failed to load");
+    }
+
+    void INonSkippableVideoAdListener.onNonSkippableVideoShown()
+    {
+      Debug.Log((object) "[Appodeal] Non-skippable video shown");
+      this._videoActuallyStarted = true;
+    }
+
+    void INonSkippableVideoAdListener.onNonSkippableVideoFinished()
+    {
+      Debug.Log((object) "[Appodeal] Non-skippable video finished");
+    }
+
+    void INonSkippableVideoAdListener.onNonSkippableVideoClosed(bool finished)
+    {
+      Debug.Log((object) "[Appodeal] Non-skippable video closed");
+      this.NotifyClosed();
+    }
+
+    void IRewardedVideoAdListener.onRewardedVideoLoaded()
+    {
+      Debug.Log((object) "[Appodeal] Rewarded video loaded");
+    }
+
+    void IRewardedVideoAdListener.onRewardedVideoFailedToLoad()
+    {
+      Debug.Log((object) "[Appodeal] Rewarded video failed to load");
+    }
+
+    void IRewardedVideoAdListener.onRewardedVideoShown()
+    {
+      Debug.Log((object) "[Appodeal] Rewarded video shown");
+      this._videoActuallyStarted = true;
+    }
+
+    void IRewardedVideoAdListener.onRewardedVideoFinished(int amount, string name)
+    {
+      Debug.Log((object) "[Appodeal] Rewarded video finished");
+    }
+
+    void IRewardedVideoAdListener.onRewardedVideoClosed(bool finished)
+    {
+      Debug.Log((object) "[Appodeal] Rewarded video closed");
+      this.NotifyClosed();
+    }
+  }
+}
