@@ -28,7 +28,7 @@ namespace DRARITEC.Bears3
 
     public void ShowBanner()
     {
-      QuaroLorMain.Instance.ShowBannerIfPossible((String) null);
+      QuaroLorMain.Instance.ShowBannerIfPossible(this);
     }
 
     /// <summary>

@@ -277,6 +277,7 @@ namespace DRARITEC.Hint
 
             while (true)
             {
+                yield return new WaitForEndOfFrame(); // at the top, so the continue paths below also end the frame
                 if (!RandomHintsInstances.Any(h => h.IsVisible))
                 {
                     _lastShowHint += Time.deltaTime;
@@ -394,7 +395,6 @@ namespace DRARITEC.Hint
                         }
                     }
                 }
-                yield return new WaitForEndOfFrame();
             }
         }
 

@@ -106,7 +106,7 @@ namespace DRARITEC.IAP
         {
             _validator = new PurchaseValidator(validationAppId);
             _timeProvider = timeProvider;
-            _storage = new AndroidPurchaseStorage();
+            _storage = Application.platform == RuntimePlatform.IPhonePlayer ? (IPurchaseStorage)new IosPurchaseStorage() : new AndroidPurchaseStorage();
             
             CreateProducts(productInfos);
             

@@ -7,7 +7,6 @@ using DRARITEC.Generic.Extensions;
 using DRARITEC.Manipulation.Controllers;
 using DRARITEC.Spawn;
 using DRARITEC.UI;
-using DRARITEC.Utils;
 using UnityDI;
 using UnityDI.SceneObjectBinding;
 using UnityEngine;

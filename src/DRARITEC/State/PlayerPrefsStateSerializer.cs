@@ -6,7 +6,6 @@ using DRARITEC.Config;
 using DRARITEC.Manipulation.Controllers;
 using DRARITEC.Spawn;
 using DRARITEC.UI;
-using DRARITEC.Utils;
 using QuabeVia.Controller.Camera;
 using Newtonsoft.Json;
 using UnityDI;

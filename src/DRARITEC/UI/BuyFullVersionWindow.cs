@@ -4,7 +4,6 @@ using DRARITEC.Bears3.Stats;
 using DRARITEC.IAP;
 using DRARITEC.InApp;
 using DRARITEC.UILibrary;
-using QuabeVia.Extension;
 using System;
 using System.Collections.Generic;
 using System.Linq;

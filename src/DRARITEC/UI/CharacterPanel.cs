@@ -1,10 +1,8 @@
 using DRARITEC.Bears3;
 using DRARITEC.Config;
-using DRARITEC.Data;
 using DRARITEC.Manipulation;
 using DRARITEC.Manipulation.Controllers;
 using DRARITEC.Manipulation.Drop;
-using DRARITEC.States;
 using DRARITEC.UILibrary;
 using QuabeVia.Manipulation;
 using System;

@@ -1,10 +1,8 @@
 using DRARITEC.Accessory;
-using DRARITEC.Localization;
 using DRARITEC.Manipulation.Controllers;
 using DRARITEC.Manipulation.Drop;
 using DRARITEC.UILibrary;
 using QuabeVia.Manipulation;
-using QuabeVia.Physics;
 using UnityEngine;
 using UnityEngine.UI;
 using System.Linq;

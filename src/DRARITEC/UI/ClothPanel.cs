@@ -3,8 +3,6 @@ using DRARITEC.Accessory;
 using DRARITEC.Audio;
 using DRARITEC.Bears3;
 using DRARITEC.Config;
-using DRARITEC.Data;
-using DRARITEC.Localization;
 using DRARITEC.Manipulation.Controllers;
 using DRARITEC.Manipulation.Drop;
 using DRARITEC.UILibrary;

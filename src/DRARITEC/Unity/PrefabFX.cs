@@ -7,6 +7,8 @@ using DRARITEC.Unity.ObjectPool;
 
 namespace DRARITEC.Unity
 {
+	using Animation = UnityEngine.Animation;
+
 	/// <summary>
 	/// Plays every particle system, Animation, Animator and IControlableFX under this object, and
 	/// returns it to the pool once all of them have finished.

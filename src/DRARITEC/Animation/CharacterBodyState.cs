@@ -1,0 +1,14 @@
+namespace DRARITEC.Animation
+{
+    /// <summary>
+    /// Body poses of a character; the number is the animator's "BodyState" value.
+    /// </summary>
+    public enum CharacterBodyState
+    {
+        Stand,
+        Sit,
+        Lie,
+        Wave,
+        Dance
+    }
+}

@@ -1,0 +1,33 @@
+using System.Collections;
+using UnityEngine;
+
+namespace DRARITEC.Hint
+{
+    /// <summary>
+    /// Creates the object a hint needs (e.g. food for a consume hint) and removes it after its
+    /// lifetime.
+    /// </summary>
+    public class HintObjectManager : MonoBehaviour
+    {
+        [SerializeField] private GameObject _objectPrefab;
+
+        /// <summary>
+        /// The name the created object gets.
+        /// </summary>
+        public string NameObject => _objectPrefab.name;
+
+        public void CreateObject(float lifetime)
+        {
+            var obj = Instantiate(_objectPrefab, transform);
+            obj.name = NameObject;
+            StartCoroutine(RemoveAfter(obj, lifetime));
+        }
+
+        private IEnumerator RemoveAfter(GameObject obj, float lifetime)
+        {
+            yield return new WaitForSeconds(lifetime);
+            Destroy(obj);
+            HintManager.TempObjects.Remove(NameObject);
+        }
+    }
+}

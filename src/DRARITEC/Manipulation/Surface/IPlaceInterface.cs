@@ -1,0 +1,14 @@
+using System;
+using DRARITEC.Manipulation.Controllers;
+
+namespace DRARITEC.Manipulation.Surface
+{
+    /// <summary>
+    /// A surface that tells when an object is placed on it and when it leaves.
+    /// </summary>
+    public interface IPlaceInterface
+    {
+        event Action<MovableObject> OnPlaceEvent;
+        event Action<MovableObject> OnReleaseEvent;
+    }
+}

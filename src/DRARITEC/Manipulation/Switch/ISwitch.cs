@@ -1,0 +1,7 @@
+namespace DRARITEC.Manipulation.Switch
+{
+    public interface ISwitch
+    {
+        void Switch();
+    }
+}

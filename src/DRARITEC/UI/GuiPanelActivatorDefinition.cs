@@ -1,0 +1,9 @@
+using System;
+
+namespace DRARITEC.UI
+{
+	[Serializable]
+	public class GuiPanelActivatorDefinition
+	{
+	}
+}

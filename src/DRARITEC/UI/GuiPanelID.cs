@@ -1,0 +1,7 @@
+namespace DRARITEC.UI
+{
+	public enum GuiPanelID
+	{
+		None
+	}
+}

@@ -1,0 +1,7 @@
+namespace DRARITEC.Unity.Platform
+{
+	public enum OperatingSystem
+	{
+		Android
+	}
+}

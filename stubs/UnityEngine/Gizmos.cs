@@ -1,0 +1,38 @@
+// Stand-in for UnityEngine.Gizmos: keeps each draw call (with its colour) in Gizmos.Calls.
+using System.Collections.Generic;
+
+namespace UnityEngine
+{
+    public static class Gizmos
+    {
+        /// <summary>The stand-in's own: one drawn shape.</summary>
+        public struct Call
+        {
+            public string Shape;
+            public Vector3 Center;
+            public Vector3 Size;
+            public Color Color;
+        }
+
+        /// <summary>The stand-in's own: every draw call since Engine.Reset.</summary>
+        public static readonly List<Call> Calls = new List<Call>();
+
+        static Gizmos()
+        {
+            Engine.Resetting += () =>
+            {
+                Calls.Clear();
+                color = Color.white;
+            };
+        }
+
+        public static Color color { get; set; } = Color.white;
+
+        public static void DrawWireCube(Vector3 center, Vector3 size) => Add("WireCube", center, size);
+
+        private static void Add(string shape, Vector3 center, Vector3 size)
+        {
+            Calls.Add(new Call { Shape = shape, Center = center, Size = size, Color = color });
+        }
+    }
+}
