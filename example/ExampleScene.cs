@@ -110,6 +110,7 @@ namespace Example
             HintManager = Services.AddComponent<HintManager>();
             var hint = Child(Prefabs, "Hint").AddComponent<Hint>();
             Set(hint, "_spriteHint", Child(hint.gameObject, "Sprite").AddComponent<Image>());
+            Set(hint, "_actionHint", Child(hint.gameObject, "Action").AddComponent<Animator>());
             Set(HintManager, "_hintPrefab", hint);
             Set(HintManager, "_hintsPopups", popups);
             Set(HintManager, "_cyclePayHint", 3);

@@ -121,9 +121,9 @@ namespace DRARITEC.Unity
 				{
 					anim.enabled = false;
 				}
-				foreach (var anim in _cachedAnimators)
+				foreach (var anim in _cachedAnimations)
 				{
-					anim.enabled = false;
+					anim.Stop();
 				}
 				foreach (var f in _cachedFXs)
 				{

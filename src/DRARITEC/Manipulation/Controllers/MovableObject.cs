@@ -267,8 +267,8 @@ namespace DRARITEC.Manipulation.Controllers
         }
 
         /// <summary>
-        /// Offers the object to the drop detectors under the pointer, nearest first, skipping those
-        /// inside this object; a slot that takes it ends its stay on a surface.
+        /// Offers the object to the drop detectors under the pointer, nearest first, skipping what
+        /// lies inside this object; a slot that takes it ends its stay on a surface.
         /// </summary>
         private bool TryDropToDetector(PointerEventData eventData)
         {
@@ -276,9 +276,13 @@ namespace DRARITEC.Manipulation.Controllers
             EventSystem.current.RaycastAll(eventData, results);
             foreach (var result in results)
             {
+                if (result.gameObject.transform.IsChildOf(transform))
+                {
+                    continue;
+                }
+
                 var detector = result.gameObject.GetComponentInParent<IDropDetector>();
-                var detectorComponent = detector as Component;
-                if (detectorComponent == null || detectorComponent.transform.IsChildOf(transform))
+                if (detector == null)
                 {
                     continue;
                 }

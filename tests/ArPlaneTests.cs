@@ -1,0 +1,311 @@
+using System.Collections.Generic;
+using System.Linq;
+using System.Reflection;
+using DRARITEC;
+using DRARITEC.Animation;
+using DRARITEC.Common;
+using DRARITEC.Manipulation.Controllers;
+using DRARITEC.Manipulation.Surface;
+using Example;
+using UnityEngine;
+using UnityEngine.UI;
+using UnityEngine.XR.iOS;
+using Xunit;
+
+namespace Tests
+{
+    /// <summary>
+    /// Jobs 4 and 5: the AR plane at screen centre, and characters placed on it.
+    /// </summary>
+    public class ArPlaneTests
+    {
+        // The look-down tests work at x = 10, away from the objects the AR scene's load puts at the origin.
+        private const float X = 10f;
+
+        // Each ring point of the hit tests sits 0.4 of the half screen height off centre, so a
+        // camera looking straight down reaches a level plane h below it at h * Slant.
+        private static readonly float Slant = (float) System.Math.Sqrt(1 + System.Math.Pow(0.4 * System.Math.Tan(System.Math.PI / 6), 2));
+
+        [Fact]
+        public void FocusAndActivation_PutANewPlaneWhereArKitFoundTheFloor()
+        {
+            var scene = TestScene.Create("LOC_ARKIT");
+            IPlaneManager planes = AddPlaneManager(scene, 5);
+            Anchor("floor", Vector3.zero, 40f, 40f);
+            scene.Start();
+            var selected = new List<ARPlane>();
+            planes.ActivePlaneSelected += selected.Add;
+            var camera = scene.Camera.transform;
+
+            Assert.True(planes.GetFocusSquarePlace(out var pos, out var rot));
+            Near(camera.position + camera.forward * 3f, pos);
+            Near(Vector3.forward, rot * Vector3.forward);
+
+            planes.UpdateFocus();
+            var detected = planes.DetectedPlane;
+            // The floor's collider is no ARPlane: the hit tests found it, so a new plane is made.
+            Assert.Null(detected.GameObject);
+            Near(camera.position + camera.forward * detected.Distance, detected.Position);
+            var plane = planes.ActivatePlane();
+            Assert.Equal(new[] {plane}, selected);
+            Assert.Same(plane, planes.ActivePlane);
+            Assert.True(plane.gameObject.activeInHierarchy);
+            Near(detected.Position, plane.transform.position);
+
+            planes.DeactivatePlane();
+            Assert.Equal(new[] {plane, null}, selected);
+            Assert.Null(planes.DetectedPlane);
+        }
+
+        [Theory]
+        [InlineData(5, 5f)] // a table under one ring point, the floor under four: the floor's group
+        [InlineData(2, 4.5f)] // one point on each: no group of two, so the mean of both
+        public void HitTestDistances_TheLargestGroupWins_ElseTheMean(int hitPoints, float distance)
+        {
+            var scene = TestScene.Create("LOC_ARKIT");
+            var manager = AddPlaneManager(scene, hitPoints);
+            LookDown(scene);
+            Anchor("floor", new Vector3(X - 0.6f, 0f, 0f), 2.8f, 4f);
+            Anchor("table", new Vector3(X + 1f, 1f, 0f), 0.6f, 0.6f);
+            scene.Start();
+
+            manager.UpdateFocus();
+
+            Assert.Equal(distance * Slant, manager.DetectedPlane.Distance, 3);
+            Near(new Vector3(X, 5f - distance * Slant, 0f), manager.DetectedPlane.Position);
+        }
+
+        [Theory]
+        [InlineData(0f, true)] // the plane's top, 4.6 from the near clip plane, is nearer than 5 * Slant
+        [InlineData(1f, false)] // the hit tests, 4 * Slant, are nearer
+        public void TheNearerOfRayAndHitTestIsActivated(float anchorHeight, bool rayWins)
+        {
+            var scene = TestScene.Create("LOC_ARKIT");
+            var manager = AddPlaneManager(scene, 5);
+            LookDown(scene);
+            Anchor("floor", new Vector3(X, anchorHeight, 0f), 10f, 10f);
+            var existing = AddPlane(scene);
+            existing.transform.position = new Vector3(X, 0f, 0f);
+            scene.Start();
+
+            manager.UpdateFocus();
+            var plane = manager.ActivatePlane();
+
+            Assert.Equal(rayWins ? 4.6f : (5f - anchorHeight) * Slant, manager.DetectedPlane.Distance, 3);
+            Assert.Equal(rayWins, plane == existing);
+        }
+
+        [Fact]
+        public void EditorPlane_IsFoundWhileFindNowIsSet_AndClearedOnce()
+        {
+            var scene = TestScene.Create("LOC_ARKIT");
+            var plane = AddPlane(scene);
+            var editor = scene.Root("AR").AddComponent<EditorPlaneManager>();
+            ExampleScene.Set(editor, "_plane", plane);
+            ExampleScene.Set(editor, "_findNow", true);
+            ExampleScene.Set(scene.Bootstrap, "_planeManager", editor);
+            scene.Start();
+            var selected = new List<ARPlane>();
+            editor.ActivePlaneSelected += selected.Add;
+
+            editor.UpdateFocus();
+            Assert.Same(plane.gameObject, editor.DetectedPlane.GameObject);
+            Assert.Equal((plane.transform.position - scene.Camera.transform.position).sqrMagnitude, editor.DetectedPlane.Distance, 4);
+            Assert.Same(plane, editor.ActivatePlane());
+            editor.DeactivatePlane();
+            editor.DeactivatePlane();
+            Assert.Equal(new[] {plane, null}, selected);
+
+            ExampleScene.Set(editor, "_findNow", false);
+            editor.UpdateFocus();
+            Assert.Null(editor.DetectedPlane);
+        }
+
+        [Fact]
+        public void PlaneFromAnchor_TakesItsPoseAndSizesItsMesh()
+        {
+            Engine.Reset();
+            var plane = new GameObject("Plane");
+            var mesh = ExampleScene.Child(plane, "Mesh");
+            mesh.AddComponent<MeshFilter>();
+            var anchor = new ARPlaneAnchor
+            {
+                transform = Matrix4x4.TRS(new Vector3(1f, 2f, 3f), Quaternion.Euler(0f, 90f, 0f), Vector3.one),
+                center = new Vector3(0.5f, 0f, 0.25f),
+                extent = new Vector3(2f, 0f, 4f)
+            };
+
+            ARUtils.UpdatePlaneWithAnchorTransform(plane, anchor);
+
+            Near(new Vector3(1f, 2f, 3f), plane.transform.position);
+            Near(Vector3.right, plane.transform.forward);
+            Near(new Vector3(0.2f, 0f, 0.4f), mesh.transform.localScale);
+            Near(new Vector3(0.5f, 0f, -0.25f), mesh.transform.localPosition);
+        }
+
+        [Fact]
+        public void CharacterOnPlane_ChangesBodyStateEverySecond_UntilReleased()
+        {
+            var scene = TestScene.Create("LOC_ARKIT");
+            var plane = AddPlane(scene);
+            var changer = plane.gameObject.AddComponent<SurfaceAnimationController>();
+            changer.states = new[] {CharacterBodyState.Sit, CharacterBodyState.Wave};
+            var bear = AddArBear(scene);
+            var animator = bear.gameObject.AddComponent<Animator>();
+            ExampleScene.Set(bear.gameObject.AddComponent<CharacterAnimationController>(), "_animator", animator);
+            scene.Start();
+            var surface = plane.GetComponent<SurfaceId>();
+
+            surface.OnObjectPlace(bear);
+            var seen = new HashSet<int>();
+            for (var i = 0; i < 30; i++)
+            {
+                seen.Add(animator.GetInteger("BodyState"));
+                TestScene.Step(10);
+            }
+            Assert.Equal(new HashSet<int> {(int) CharacterBodyState.Sit, (int) CharacterBodyState.Wave}, seen);
+
+            surface.OnObjectRemove(bear);
+            animator.SetInteger("BodyState", -1);
+            TestScene.Step(30);
+            Assert.Equal(-1, animator.GetInteger("BodyState"));
+
+            // Placed again after its release: it gets a new changer.
+            surface.OnObjectPlace(bear);
+            Assert.NotEqual(-1, animator.GetInteger("BodyState"));
+        }
+
+        [Fact]
+        public void Thought_AsksForAnotherCharacter_AndCompletesWhenItIsPlaced()
+        {
+            var scene = ThoughtsScene(out var editor, out var plane, out var thoughts, out var arBear);
+            var surface = plane.GetComponent<SurfaceId>();
+            var container = thoughts.transform.GetChild(0).gameObject;
+
+            editor.ActivatePlane();
+            surface.OnObjectPlace(arBear);
+            Assert.True(container.activeSelf);
+            var sprite = thoughts.GetComponentInChildren<Image>(true).sprite;
+            var desired = Object.FindObjectsOfType<CharacterMovableObject>().Single(c => c.SpriteForPanel == sprite);
+            Assert.NotEqual(arBear.name, desired.name);
+            TestScene.Step(1);
+            var top = arBear.transform.position;
+            top.y = arBear.Collision.GetBounds().max.y;
+            Near(scene.Camera.WorldToScreenPoint(top), thoughts.transform.position);
+
+            surface.OnObjectPlace(scene.Props.transform.Find("PROP_Ball").GetComponent<MovableObject>());
+            TestScene.Step(1);
+            Assert.True(thoughts);
+
+            surface.OnObjectPlace(desired);
+            TestScene.Step(1);
+            Assert.False(thoughts);
+            AssertDone(editor, plane);
+        }
+
+        [Fact]
+        public void Thought_CompletesOnItsTimeout()
+        {
+            ThoughtsScene(out var editor, out var plane, out var thoughts, out var arBear);
+            editor.ActivatePlane();
+            plane.GetComponent<SurfaceId>().OnObjectPlace(arBear);
+
+            TestScene.Step(48);
+            Assert.True(thoughts);
+            TestScene.Step(3);
+            Assert.False(thoughts);
+            AssertDone(editor, plane);
+        }
+
+        /// <summary>
+        /// An AR scene with the bubble and an editor plane; every character (also those the load
+        /// spawns from prefabs) has its own panel sprite.
+        /// </summary>
+        private static ExampleScene ThoughtsScene(out EditorPlaneManager editor, out ARPlane plane, out ShowThoughts thoughts,
+            out CharacterMovableObject arBear)
+        {
+            var scene = TestScene.Create("LOC_ARKIT");
+            plane = AddPlane(scene);
+            editor = scene.Root("AR").AddComponent<EditorPlaneManager>();
+            ExampleScene.Set(editor, "_plane", plane);
+            ExampleScene.Set(scene.Bootstrap, "_planeManager", editor);
+            thoughts = scene.Root("Thoughts").AddComponent<ShowThoughts>();
+            var container = ExampleScene.Child(thoughts.gameObject, "Bubble");
+            container.SetActive(false);
+            ExampleScene.Set(thoughts, "_container", container);
+            ExampleScene.Set(thoughts, "_desiredCharImage", ExampleScene.Child(container, "Image").AddComponent<Image>());
+            ExampleScene.Set(thoughts, "_timeoutToHide", 5);
+            arBear = AddArBear(scene);
+            foreach (var character in scene.Prefabs.GetComponentsInChildren<CharacterMovableObject>(true)
+                         .Concat(scene.Characters.GetComponentsInChildren<CharacterMovableObject>(true)))
+            {
+                ExampleScene.Set(character, "_spriteForPanel", Sprite.Create(new Texture2D(), new Rect(0f, 0f, 2f, 2f), Vector2.zero));
+            }
+            return scene.Start();
+        }
+
+        /// <summary>
+        /// The bubble has left both the plane manager and the plane.
+        /// </summary>
+        private static void AssertDone(EditorPlaneManager editor, ARPlane plane)
+        {
+            const BindingFlags flags = BindingFlags.Instance | BindingFlags.NonPublic;
+            Assert.Null(typeof(EditorPlaneManager).GetField("ActivePlaneSelected", flags).GetValue(editor));
+            Assert.Null(typeof(ARPlane).GetField("OnPlaceEvent", flags).GetValue(plane));
+        }
+
+        private static PlaneManager AddPlaneManager(ExampleScene scene, int hitPoints)
+        {
+            var ar = scene.Root("AR");
+            var manager = ar.AddComponent<PlaneManager>();
+            var prefab = ExampleScene.Child(scene.Prefabs, "PlanePrefab");
+            prefab.AddComponent<BoxCollider>();
+            prefab.AddComponent<SurfaceId>();
+            prefab.AddComponent<ARPlane>();
+            ExampleScene.Set(manager, "_planePrefab", prefab);
+            ExampleScene.Set(manager, "_debugMarker", ExampleScene.Child(ar, "Marker"));
+            ExampleScene.Set(manager, "_hitPointCount", hitPoints);
+            ExampleScene.Set(scene.Bootstrap, "_planeManager", manager);
+            return manager;
+        }
+
+        /// <summary>
+        /// A found plane in the scene: a 4 x 0.1 x 4 box at the origin with its SurfaceId.
+        /// </summary>
+        private static ARPlane AddPlane(ExampleScene scene)
+        {
+            var go = scene.Root("ARPlane");
+            var box = go.AddComponent<BoxCollider>();
+            box.center = new Vector3(0f, 0.05f, 0f);
+            box.size = new Vector3(4f, 0.1f, 4f);
+            go.AddComponent<SurfaceId>();
+            return go.AddComponent<ARPlane>();
+        }
+
+        private static CharacterMovableObject AddArBear(ExampleScene scene)
+        {
+            return scene.AddMovable<CharacterMovableObject>(scene.Characters, "CHA_AR_Bear", new Vector3(0f, 0.1f, 0f), "guid-ar-bear");
+        }
+
+        private static void LookDown(ExampleScene scene)
+        {
+            scene.Camera.transform.position = new Vector3(X, 5f, 0f);
+            scene.Camera.transform.rotation = Quaternion.Euler(90f, 0f, 0f);
+        }
+
+        private static void Anchor(string id, Vector3 position, float sizeX, float sizeZ)
+        {
+            UnityARSessionNativeInterface.AddPlane(new ARPlaneAnchor
+            {
+                identifier = id,
+                transform = Matrix4x4.TRS(position, Quaternion.identity, Vector3.one),
+                extent = new Vector3(sizeX, 0f, sizeZ)
+            });
+        }
+
+        private static void Near(Vector3 expected, Vector3 actual)
+        {
+            Assert.True((expected - actual).magnitude < 1e-3f, $"expected {expected}, got {actual}");
+        }
+    }
+}

@@ -1,0 +1,321 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.IO.Compression;
+using System.Linq;
+using System.Reflection;
+using System.Text;
+using DRARITEC.Unity;
+using DRARITEC.Unity.AnimationUtils;
+using DRARITEC.Unity.ObjectPool;
+using DRARITEC.Unity.Platform;
+using Example;
+using UnityEngine;
+using Xunit;
+
+namespace Tests
+{
+    /// <summary>
+    /// Jobs 14-17: platform setup, the object pool with its effects, animator state tracking,
+    /// compact textures.
+    /// </summary>
+    public class PlatformPoolTests
+    {
+        /// <summary>
+        /// The device the process runs on: Device detects once per process (in its static
+        /// constructor), so its detection is run again for the model.
+        /// </summary>
+        private static Device OnDevice(string model, bool imageEffects = true)
+        {
+            SystemInfo.SetDeviceModel(model);
+            SystemInfo.SetSupportsImageEffects(imageEffects);
+            typeof(Device).GetMethod("Init", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(Device.Instance, null);
+            return Device.Instance;
+        }
+
+        [Fact]
+        public void PlatformInitializer_AppliesTheDatabaseRowOfTheDevice()
+        {
+            var scene = TestScene.Create();
+            OnDevice("iPhone7,2");
+            var log = new StringWriter();
+            var console = Console.Out;
+            Console.SetOut(log);
+            try
+            {
+                scene.Start();
+            }
+            finally
+            {
+                Console.SetOut(console);
+            }
+
+            Assert.Equal("Low", QualitySettings.names[QualitySettings.GetQualityLevel()]);
+            Assert.Equal(30, Application.targetFrameRate);
+            Assert.Contains("ModelName = iPhone7,2", log.ToString());
+            Assert.Contains("ShadowsType = MultiBlob", log.ToString());
+        }
+
+        /// <summary>
+        /// Rows match case-insensitively and whole (the pattern is anchored); the first match
+        /// overrides detection, no match keeps it (no image effects: blob shadows, first level).
+        /// </summary>
+        [Theory]
+        [InlineData("IPHONE7,2", false, ShadowsType.MultiBlob, "Low", 30)]
+        [InlineData("iPhone11,8", true, ShadowsType.Rendered, "High", 60)]
+        [InlineData("MyiPhone7,2", false, ShadowsType.MultiBlob, "Very Low", 60)]
+        public void Device_TakesTheFirstMatchingRowOverDetection(string model, bool antialiasing, ShadowsType shadows, string profile, int fps)
+        {
+            Engine.Reset();
+            var settings = OnDevice(model, imageEffects: false).Settings;
+
+            Assert.Equal(antialiasing, settings.EnableAntialiasing);
+            Assert.Equal(shadows, settings.ShadowsType);
+            Assert.Equal(profile, settings.QualityProfile);
+            Assert.Equal(fps, settings.TargetFPS);
+        }
+
+        /// <summary>
+        /// A scene with a pool preloaded with two copies of an effect prefab made by parts.
+        /// </summary>
+        private static (PoolManager, GameObject, Transform) PoolScene(Action<GameObject> parts, bool withHeap = false)
+        {
+            var scene = TestScene.Create();
+            var heap = withHeap ? scene.Root("Heap").transform : null;
+            var prefab = ExampleScene.Child(scene.Prefabs, "FX");
+            prefab.AddComponent<PoolBehaviour>();
+            prefab.AddComponent<PrefabFX>();
+            parts(prefab);
+            var pool = scene.Root("Pool");
+            pool.AddComponent<PoolPreloadInterface>().PreloadData = new List<PoolPreloadData>
+            {
+                new PoolPreloadData(prefab) { Capacity = 4, ObjectCount = 2 }
+            };
+            var manager = pool.AddComponent<PoolManager>();
+            ExampleScene.Set(manager, "_poolHeap", heap);
+            scene.Start();
+            return (manager, prefab, heap);
+        }
+
+        [Fact]
+        public void PooledEffect_PlaysItsPartsAndGoesBackToThePoolWhenFinished()
+        {
+            var (pool, prefab, _) = PoolScene(fx =>
+            {
+                ExampleScene.Child(fx, "Flash").AddComponent<Animation>().AddState("Flash", 0.5f);
+                ExampleScene.Child(fx, "Body").AddComponent<Animator>().SetState(0, new AnimatorStateInfo("Burst", "", 0.7f, 0.3f));
+            });
+            var copy = pool.Pop(prefab);
+            var fx = copy.GetComponent<PrefabFX>();
+            var finished = 0;
+            fx.FinishedPlaying += f => finished++;
+
+            fx.Play(pool);
+            TestScene.Step(3);
+            Assert.True(fx.IsPlaying);
+            Assert.True(copy.GetComponentInChildren<Animation>().isPlaying);
+            TestScene.Step(4);
+
+            Assert.Equal(1, finished);
+            Assert.False(copy.activeSelf);
+            Assert.Equal(new Vector3(-1024f, -1024f, 0f), copy.transform.localPosition);
+            Assert.Same(copy, pool.Pop(prefab));
+        }
+
+        [Fact]
+        public void PrefabFX_Stop_EndsLoopingPartsAndGoesBackAtOnce()
+        {
+            var (pool, prefab, _) = PoolScene(fx =>
+            {
+                fx.AddComponent<ParticleSystem>();
+                ExampleScene.Child(fx, "Glow").AddComponent<Animation>().AddState("Glow", 1f, loop: true);
+            });
+            var copy = pool.Pop(prefab);
+            var fx = copy.GetComponent<PrefabFX>();
+            fx.Play(pool);
+            TestScene.Step(30);
+            Assert.True(fx.IsPlaying);
+
+            fx.Stop(true);
+
+            Assert.False(fx.IsPlaying);
+            Assert.False(copy.GetComponentInChildren<Animation>(true).isPlaying);
+            Assert.False(copy.activeSelf);
+        }
+
+        [Fact]
+        public void Pool_MakesCopiesPastThePreloadAndParksReturnsUnderTheHeap()
+        {
+            var (pool, prefab, heap) = PoolScene(fx => { }, withHeap: true);
+            Assert.Equal(2, heap.childCount);
+
+            var copies = Enumerable.Range(0, 3).Select(i => pool.Pop(prefab)).ToList();
+            Assert.Equal(3, copies.Distinct().Count());
+            Assert.True(copies.All(pool.IsObjectRegistered));
+            Assert.False(pool.IsObjectRegistered(prefab));
+
+            copies[2].transform.position = new Vector3(5f, 5f, 5f);
+            pool.Push(copies[2], false, true);
+            Assert.Same(heap, copies[2].transform.parent);
+            Assert.Equal(Vector3.zero, copies[2].transform.localPosition);
+            Assert.False(copies[2].activeSelf);
+            Assert.Same(copies[2], pool.Pop(prefab));
+        }
+
+        /// <summary>
+        /// Its owner updates the handler each frame while the animator goes through a looping
+        /// state, a transition and the next state.
+        /// </summary>
+        private class AnimatedOwner : MonoBehaviour
+        {
+            public AnimatorStateHandler Handler;
+
+            private void Update()
+            {
+                Handler.Update();
+            }
+        }
+
+        [Fact]
+        public void AnimatorStateHandler_RunsHandlersAsItsOwnerUpdates()
+        {
+            var scene = TestScene.Create();
+            var bear = scene.Root("Bear");
+            var animator = bear.AddComponent<Animator>();
+            var handler = bear.AddComponent<AnimatedOwner>().Handler = new AnimatorStateHandler(animator, new List<SpeedCurveParameters>
+            {
+                new SpeedCurveParameters("Base Layer.Idle", new AnimationCurve(new Keyframe(0f, 1f))),
+                new SpeedCurveParameters("Base Layer.Jump", new AnimationCurve(new Keyframe(0f, 1f), new Keyframe(1f, 3f)))
+            });
+            var calls = new List<string>();
+            handler.AddEnterHandler("Base Layer.Idle", () => calls.Add("enter idle"));
+            handler.AddHandler("Base Layer.Idle", () => calls.Add("idle 0.5"), 0.5f);
+            handler.AddLeaveHandler("Base Layer.Idle", () => calls.Add("leave idle"));
+            handler.AddTaggedLeaveHandler("Calm", () => calls.Add("leave calm"));
+            handler.AddEnterHandler("Base Layer.Jump", () => calls.Add("enter jump"));
+            animator.SetState(0, new AnimatorStateInfo("Idle", "Calm", 0f, 1f, loop: true));
+
+            scene.Start();
+            TestScene.Step(15);
+            animator.SetState(0, animator.GetCurrentAnimatorStateInfo(0), new AnimatorStateInfo("Jump", "", 0f, 1f));
+            TestScene.Step(1);
+            animator.SetState(0, animator.GetNextAnimatorStateInfo(0));
+            TestScene.Step(1);
+
+            Assert.Equal(new[] { "enter idle", "idle 0.5", "enter jump", "idle 0.5", "leave calm", "leave idle" }, calls);
+            Assert.Equal(1.2f, animator.speed, 3);
+        }
+
+        /// <summary>
+        /// Timed handlers at 0.1, 0.9 and 1.2 between two updates: a looping state wraps past its
+        /// end (and shifts later loops down), a non-looping one runs on.
+        /// </summary>
+        [Theory]
+        [InlineData(true, 0.8f, 1.3f, "0.9 0.1")]
+        [InlineData(true, 2.4f, 3.1f, "0.9")]
+        [InlineData(false, 0.8f, 1.3f, "0.9 1.2")]
+        public void AnimatorState_FiresTimedHandlersAcrossTheLoopEnd(bool loop, float from, float to, string fired)
+        {
+            var state = new AnimatorState("Base Layer.Run", null);
+            var calls = new List<string>();
+            foreach (var time in new[] { 0.1f, 0.9f, 1.2f })
+            {
+                state.AddHandler(time, () => calls.Add(time.ToString(System.Globalization.CultureInfo.InvariantCulture)));
+            }
+            state.AnimatorStateInfo = new AnimatorStateInfo("Run", "", from, 1f, loop);
+            state.Update();
+            calls.Clear();
+
+            state.AnimatorStateInfo = new AnimatorStateInfo("Run", "", to, 1f, loop);
+            state.Update();
+
+            Assert.Equal(fired, string.Join(" ", calls));
+        }
+
+        /// <summary>
+        /// A 2x2 PNG (colour type 2: RGB, 0: grey), rows top-down.
+        /// </summary>
+        private static byte[] Png(int colorType, params byte[] pixels)
+        {
+            var channels = colorType == 2 ? 3 : 1;
+            var idat = new MemoryStream();
+            using (var zlib = new ZLibStream(idat, CompressionLevel.Optimal, true))
+            {
+                for (var y = 0; y < 2; y++)
+                {
+                    zlib.WriteByte(0);
+                    zlib.Write(pixels, y * 2 * channels, 2 * channels);
+                }
+            }
+            var png = new MemoryStream();
+            png.Write(new byte[] { 137, 80, 78, 71, 13, 10, 26, 10 });
+            Chunk(png, "IHDR", BigEndian(2).Concat(BigEndian(2)).Concat(new byte[] { 8, (byte)colorType, 0, 0, 0 }).ToArray());
+            Chunk(png, "IDAT", idat.ToArray());
+            Chunk(png, "IEND", new byte[0]);
+            return png.ToArray();
+        }
+
+        private static void Chunk(Stream png, string type, byte[] data)
+        {
+            var body = Encoding.ASCII.GetBytes(type).Concat(data).ToArray();
+            var crc = 0xFFFFFFFFu;
+            foreach (var b in body)
+            {
+                crc ^= b;
+                for (var k = 0; k < 8; k++)
+                {
+                    crc = (crc & 1) != 0 ? 0xEDB88320u ^ (crc >> 1) : crc >> 1;
+                }
+            }
+            png.Write(BigEndian(data.Length));
+            png.Write(body);
+            png.Write(BigEndian((int)~crc));
+        }
+
+        private static byte[] BigEndian(int v) => new[] { (byte)(v >> 24), (byte)(v >> 16), (byte)(v >> 8), (byte)v };
+
+        /// <summary>Red, blue over green, white.</summary>
+        private static readonly byte[] RgbPng = Png(2, 255, 0, 0, 0, 0, 255, 0, 255, 0, 255, 255, 255);
+
+        private static T Compact<T>(byte[] alpha, CompactTexture.AlphaCompression compression) where T : CompactTexture
+        {
+            var asset = ScriptableObject.CreateInstance<T>();
+            ExampleScene.Set(asset, "_width", 2);
+            ExampleScene.Set(asset, "_height", 2);
+            ExampleScene.Set(asset, "_rgbData", RgbPng);
+            ExampleScene.Set(asset, "_alphaData", alpha);
+            ExampleScene.Set(asset, "_alphaCompression", compression);
+            return asset;
+        }
+
+        [Fact]
+        public void CompactMaterial_LoadMaterial_TakesTheRgbImageWithItsPngAlpha()
+        {
+            var asset = Compact<CompactMaterial>(Png(0, 10, 20, 30, 40), CompactTexture.AlphaCompression.Png);
+            asset.Shader = Shader.Find("Unlit/Transparent");
+
+            var material = asset.LoadMaterial();
+
+            Assert.Same(asset.Shader, material.shader);
+            var pixels = ((Texture2D)material.mainTexture).GetPixels32();
+            // Bottom row first, as Unity stores it.
+            Assert.Equal(new[] { new Color32(0, 255, 0, 30), new Color32(255, 255, 255, 40), new Color32(255, 0, 0, 10), new Color32(0, 0, 255, 20) }, pixels);
+        }
+
+        /// <summary>
+        /// Raw alpha goes on in pixel order; Zip is refused and no alpha data loads the image as is
+        /// (both keep the image's opaque alpha).
+        /// </summary>
+        [Theory]
+        [InlineData(CompactTexture.AlphaCompression.None, new byte[] { 1, 2, 3, 4 }, new byte[] { 1, 2, 3, 4 })]
+        [InlineData(CompactTexture.AlphaCompression.Zip, new byte[] { 1, 2, 3, 4 }, new byte[] { 255, 255, 255, 255 })]
+        [InlineData(CompactTexture.AlphaCompression.None, new byte[0], new byte[] { 255, 255, 255, 255 })]
+        public void CompactTexture_LoadTexture_AppliesItsAlpha(CompactTexture.AlphaCompression compression, byte[] alpha, byte[] expected)
+        {
+            var texture = Compact<CompactTexture>(alpha, compression).LoadTexture();
+
+            Assert.Equal(expected, texture.GetPixels32().Select(p => p.a));
+            Assert.Equal(new Color32(0, 255, 0, expected[0]), texture.GetPixels32()[0]);
+        }
+    }
+}
