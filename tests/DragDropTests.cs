@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using DRARITEC.Manipulation.Controllers;
+using DRARITEC.Manipulation.Drop;
 using DRARITEC.Manipulation.Surface;
 using Example;
 using QuabeVia;
@@ -68,7 +69,6 @@ namespace Tests
             Surface("Stove", new Vector3(0f, 0.5f, -3f), new Vector3(1.5f, 1f, 1.5f), "CantBePlaced");
             Drags.Box(_scene.Static, "Wall", new Vector3(0f, 2f, -10f), new Vector3(20f, 4f, 0.2f), wall ? "Wall" : "Untagged");
             _scene.AddMovable<MovableObject>(_scene.Props, "PROP_Stone", new Vector3(-2f, 0f, 2f), "guid-stone");
-            ExampleScene.Set(_scene.Bootstrap, "_hintManager", null); // TEMP
             _scene.Start();
             Ball.OnPlacedCallback += mo => _events.Add("placed " + mo.name);
         }
@@ -173,6 +173,27 @@ namespace Tests
             Assert.True(deep.InWater);
             Assert.Equal(shallow.WaterHitPoint, deep.WaterHitPoint);
             Assert.Equal(shallow.LandingPos, deep.LandingPos);
+        }
+
+        /// <summary>
+        /// The key dropped on the bulb changes the bulb's state as its StateChanges say (the ball,
+        /// not named there, changes nothing), with the change's sound.
+        /// </summary>
+        [Fact]
+        public void ItemDroppedOnAnotherChangesItsState()
+        {
+            var bulb = _scene.AddMovable<MovableObject>(_scene.Props, "PROP_Bulb", new Vector3(-1f, 0f, -2f), "guid-bulb");
+            ExampleScene.Set(bulb, "_interactionDrop", bulb.gameObject.AddComponent<InteractionDropDetector>());
+            var key = _scene.AddMovable<MovableObject>(_scene.Props, "PROP_Key", new Vector3(1f, 0f, 2f), "guid-key");
+            Start();
+            var states = new List<string>();
+            bulb.InteractionDrop.OnStateChangedCallback += drop => states.Add(drop.CurrentState);
+
+            Drags.Drag(_scene, Ball, new Vector3(-1f, 0.5f, -2f));
+            Drags.Drag(_scene, key, new Vector3(-1f, 0.5f, -2f));
+
+            Assert.Equal(new[] { "Lit" }, states);
+            Assert.Equal("Switch", bulb.GetComponent<AudioSource>().clip.name);
         }
     }
 }

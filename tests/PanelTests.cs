@@ -50,8 +50,12 @@ namespace Tests
             ExampleScene.Set(_clothes, "_craftPanelHint", hint);
             _craftCloth = ExampleScene.Child(_scene.Ui, "CraftCloth");
             ExampleScene.Set(_clothes, "_craftCloth", _craftCloth.AddComponent<RectTransform>());
-            ExampleScene.Set(_clothes, "_craftPlate", ExampleScene.Child(_craftCloth, "Plate").AddComponent<Image>());
-            _cloth = ExampleScene.Child(_craftCloth, "Cloth").AddComponent<Image>();
+            var plate = ExampleScene.Child(_craftCloth, "Plate");
+            plate.AddComponent<RectTransform>();
+            ExampleScene.Set(_clothes, "_craftPlate", plate.AddComponent<Image>());
+            var cloth = ExampleScene.Child(_craftCloth, "Cloth");
+            cloth.AddComponent<RectTransform>();
+            _cloth = cloth.AddComponent<Image>();
             ExampleScene.Set(_clothes, "_cloth", _cloth);
             _craftCloth.SetActive(false);
         }
@@ -189,7 +193,7 @@ namespace Tests
             Assert.True(source.isPlaying);
             TestScene.Step(20);
             Assert.False(_craftCloth.activeSelf);
-            Assert.Equal(icon.transform.position, _cloth.transform.parent.position);
+            Assert.Equal(icon.transform.position, _cloth.transform.position);
         }
     }
 }

@@ -15,16 +15,10 @@ using Xunit;
 
 namespace Tests
 {
-    /// <summary>
-    /// Jobs 14-17: platform setup, the object pool with its effects, animator state tracking,
-    /// compact textures.
-    /// </summary>
+    /// <summary>Jobs 14-17: platform setup, pool and effects, animator states, compact textures.</summary>
     public class PlatformPoolTests
     {
-        /// <summary>
-        /// The device the process runs on: Device detects once per process (in its static
-        /// constructor), so its detection is run again for the model.
-        /// </summary>
+        /// <summary>Device detects once per process (static constructor): run its detection again.</summary>
         private static Device OnDevice(string model, bool imageEffects = true)
         {
             SystemInfo.SetDeviceModel(model);
@@ -75,9 +69,7 @@ namespace Tests
             Assert.Equal(fps, settings.TargetFPS);
         }
 
-        /// <summary>
-        /// A scene with a pool preloaded with two copies of an effect prefab made by parts.
-        /// </summary>
+        /// <summary>A scene whose pool preloads two copies of an effect prefab.</summary>
         private static (PoolManager, GameObject, Transform) PoolScene(Action<GameObject> parts, bool withHeap = false)
         {
             var scene = TestScene.Create();
@@ -102,8 +94,8 @@ namespace Tests
         {
             var (pool, prefab, _) = PoolScene(fx =>
             {
-                ExampleScene.Child(fx, "Flash").AddComponent<Animation>().AddState("Flash", 0.5f);
-                ExampleScene.Child(fx, "Body").AddComponent<Animator>().SetState(0, new AnimatorStateInfo("Burst", "", 0.7f, 0.3f));
+                ExampleScene.Child(fx, "Flash").AddComponent<Animation>().AddState("Flash", 0.3f);
+                ExampleScene.Child(fx, "Body").AddComponent<Animator>().SetState(0, new AnimatorStateInfo("Burst", "", 0.7f, 0.6f));
             });
             var copy = pool.Pop(prefab);
             var fx = copy.GetComponent<PrefabFX>();
@@ -111,10 +103,12 @@ namespace Tests
             fx.FinishedPlaying += f => finished++;
 
             fx.Play(pool);
-            TestScene.Step(3);
+            TestScene.Step(5);
+            // The flash is over; the body's state, restarted by Play, still runs.
+            Assert.False(copy.GetComponentInChildren<Animation>().isPlaying);
             Assert.True(fx.IsPlaying);
-            Assert.True(copy.GetComponentInChildren<Animation>().isPlaying);
-            TestScene.Step(4);
+            Assert.Equal(0, finished);
+            TestScene.Step(3);
 
             Assert.Equal(1, finished);
             Assert.False(copy.activeSelf);
@@ -162,10 +156,6 @@ namespace Tests
             Assert.Same(copies[2], pool.Pop(prefab));
         }
 
-        /// <summary>
-        /// Its owner updates the handler each frame while the animator goes through a looping
-        /// state, a transition and the next state.
-        /// </summary>
         private class AnimatedOwner : MonoBehaviour
         {
             public AnimatorStateHandler Handler;
@@ -232,9 +222,7 @@ namespace Tests
             Assert.Equal(fired, string.Join(" ", calls));
         }
 
-        /// <summary>
-        /// A 2x2 PNG (colour type 2: RGB, 0: grey), rows top-down.
-        /// </summary>
+        /// <summary>A 2x2 PNG (colour type 2: RGB, 0: grey), rows top-down.</summary>
         private static byte[] Png(int colorType, params byte[] pixels)
         {
             var channels = colorType == 2 ? 3 : 1;

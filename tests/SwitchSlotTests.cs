@@ -38,12 +38,6 @@ namespace Tests
             return lamp;
         }
 
-        private void Start()
-        {
-            ExampleScene.Set(_scene.Bootstrap, "_hintManager", null); // TEMP
-            _scene.Start();
-        }
-
         private void Tap(Component target)
         {
             Assert.True(EventSystem.current.Click(Drags.Screen(_scene, target.transform.position)));
@@ -62,7 +56,7 @@ namespace Tests
         public void TapSwitchesLampAndTheSaveKeepsIt(bool saveState)
         {
             var lamp = Lamp(out var light, saveState);
-            Start();
+            _scene.Start();
             Assert.False(light.activeSelf);
 
             Tap(lamp);
@@ -77,7 +71,7 @@ namespace Tests
             Engine.Pause(true);
             _scene = ExampleScene.Create("LOC_Room");
             Lamp(out light, saveState);
-            Start();
+            _scene.Start();
             Assert.Equal(saveState, light.activeSelf);
         }
 
@@ -105,7 +99,7 @@ namespace Tests
                 .gameObject.AddComponent<ActivatingItem>();
             var opened = new List<bool>();
             door.OnSwitch += closed => opened.Add(!closed);
-            Start();
+            _scene.Start();
             Movable("PROP_Ball").gameObject.AddComponent<ActivatingItem>();
 
             // The ball is not named in Activators: it sits in the slot and the door stays shut.
@@ -160,7 +154,7 @@ namespace Tests
             ExampleScene.Set(socket, "_slot", slot);
             ExampleScene.Set(socket, "_switch", socketSwitch);
             ExampleScene.Set(socket, "_bulbSwitcher", flash);
-            Start();
+            _scene.Start();
             Assert.True(bulb.IsAttached);
 
             if (lit)

@@ -17,7 +17,6 @@ namespace Tests
         private void Start()
         {
             ExampleScene.Set(_scene.TouchController, "_scrollThreshold", 20);
-            ExampleScene.Set(_scene.Bootstrap, "_hintManager", null); // TEMP
             _scene.Start();
             _ball = GameObject.Find("PROP_Ball").GetComponent<MovableObject>();
             _hat = GameObject.Find("CLO_Hat").GetComponent<MovableObject>();

@@ -57,7 +57,8 @@ namespace DRARITEC.Manipulation.Controllers
         }
 
         /// <summary>
-        /// Position, rotation, the water flag and the holding slot; restoring puts the object back.
+        /// Position, rotation and the water flag; restoring puts the object back. (The save keeps the
+        /// holding slot itself.)
         /// </summary>
         public ObjectState State
         {
@@ -69,11 +70,6 @@ namespace DRARITEC.Manipulation.Controllers
                 result.Add("Position", new[] {p.x, p.y, p.z});
                 result.Add("Rotation", new[] {r.x, r.y, r.z});
                 result.Add("InWater", InWater);
-                if (IsAttached)
-                {
-                    result.Add("Slot", Slot.UniqueId.Guid);
-                }
-
                 return result;
             }
             set
@@ -91,12 +87,6 @@ namespace DRARITEC.Manipulation.Controllers
                 if (value.ContainsKey("InWater"))
                 {
                     InWater = Convert.ToBoolean(value["InWater"]);
-                }
-
-                if (value.ContainsKey("Slot"))
-                {
-                    var guid = (string) value["Slot"];
-                    FindObjectsOfType<SlotDropDetector>().FirstOrDefault(s => s.UniqueId.Guid == guid)?.TryDrop(this);
                 }
             }
         }

@@ -1,25 +1,33 @@
 using System;
 using DRARITEC.Manipulation.Controllers;
+using DRARITEC.Spawn;
+using UnityDI;
+using UnityDI.SceneObjectBinding;
 using UnityEngine;
 using UnityEngine.EventSystems;
 
 namespace DRARITEC.Manipulation.Generators
 {
     /// <summary>
-    /// Makes a copy of its item at the spawn point on every tap.
+    /// Spawns a new copy of its item at the spawn point on every tap, while the item's limit
+    /// allows it.
     /// </summary>
-    public class ItemsGenerator : MonoBehaviour, IPointerClickHandler
+    public class ItemsGenerator : SceneObject, IPointerClickHandler
     {
-        [SerializeField] private MovableObject _itemPrefab;
+        [SerializeField] private string _itemName;
         [SerializeField] private Transform _spawnPoint;
+
+        [Dependency] public MovableObjectSpawner Spawner { private get; set; }
 
         public event Action<MovableObject> OnGeneratedCallback;
 
         public void OnPointerClick(PointerEventData eventData)
         {
-            var item = Instantiate(_itemPrefab);
-            item.transform.position = _spawnPoint.position;
-            OnGeneratedCallback?.Invoke(item);
+            var item = Spawner.Spawn(_itemName, _spawnPoint.position, Quaternion.identity, true, SpawnReason.Generator);
+            if (item != null)
+            {
+                OnGeneratedCallback?.Invoke(item);
+            }
         }
     }
 }
