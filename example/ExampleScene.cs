@@ -111,6 +111,7 @@ namespace Example
             var hint = Child(Prefabs, "Hint").AddComponent<Hint>();
             Set(hint, "_spriteHint", Child(hint.gameObject, "Sprite").AddComponent<Image>());
             Set(hint, "_actionHint", Child(hint.gameObject, "Action").AddComponent<Animator>());
+            hint.gameObject.SetActive(false);
             Set(HintManager, "_hintPrefab", hint);
             Set(HintManager, "_hintsPopups", popups);
             Set(HintManager, "_cyclePayHint", 3);

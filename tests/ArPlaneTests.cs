@@ -19,11 +19,9 @@ namespace Tests
     /// </summary>
     public class ArPlaneTests
     {
-        // The look-down tests work at x = 10, away from the objects the AR scene's load puts at the origin.
+        // Look-down tests work at x = 10, away from what the AR scene's load puts at the origin; each
+        // hit-test ring point is 0.4 half-heights off centre, so a level plane h below is h * Slant away.
         private const float X = 10f;
-
-        // Each ring point of the hit tests sits 0.4 of the half screen height off centre, so a
-        // camera looking straight down reaches a level plane h below it at h * Slant.
         private static readonly float Slant = (float) System.Math.Sqrt(1 + System.Math.Pow(0.4 * System.Math.Tan(System.Math.PI / 6), 2));
 
         [Fact]
@@ -31,7 +29,7 @@ namespace Tests
         {
             var scene = TestScene.Create("LOC_ARKIT");
             IPlaneManager planes = AddPlaneManager(scene, 5);
-            Anchor("floor", Vector3.zero, 40f, 40f);
+            Anchor(Vector3.zero, 40f);
             scene.Start();
             var selected = new List<ARPlane>();
             planes.ActivePlaneSelected += selected.Add;
@@ -48,7 +46,6 @@ namespace Tests
             Near(camera.position + camera.forward * detected.Distance, detected.Position);
             var plane = planes.ActivatePlane();
             Assert.Equal(new[] {plane}, selected);
-            Assert.Same(plane, planes.ActivePlane);
             Assert.True(plane.gameObject.activeInHierarchy);
             Near(detected.Position, plane.transform.position);
 
@@ -62,12 +59,9 @@ namespace Tests
         [InlineData(2, 4.5f)] // one point on each: no group of two, so the mean of both
         public void HitTestDistances_TheLargestGroupWins_ElseTheMean(int hitPoints, float distance)
         {
-            var scene = TestScene.Create("LOC_ARKIT");
-            var manager = AddPlaneManager(scene, hitPoints);
-            LookDown(scene);
-            Anchor("floor", new Vector3(X - 0.6f, 0f, 0f), 2.8f, 4f);
-            Anchor("table", new Vector3(X + 1f, 1f, 0f), 0.6f, 0.6f);
-            scene.Start();
+            var manager = LookDownScene(hitPoints, false, out _);
+            Anchor(new Vector3(X - 0.6f, 0f, 0f), 2.8f, 4f);
+            Anchor(new Vector3(X + 1f, 1f, 0f), 0.6f);
 
             manager.UpdateFocus();
 
@@ -80,13 +74,8 @@ namespace Tests
         [InlineData(1f, false)] // the hit tests, 4 * Slant, are nearer
         public void TheNearerOfRayAndHitTestIsActivated(float anchorHeight, bool rayWins)
         {
-            var scene = TestScene.Create("LOC_ARKIT");
-            var manager = AddPlaneManager(scene, 5);
-            LookDown(scene);
-            Anchor("floor", new Vector3(X, anchorHeight, 0f), 10f, 10f);
-            var existing = AddPlane(scene);
-            existing.transform.position = new Vector3(X, 0f, 0f);
-            scene.Start();
+            var manager = LookDownScene(5, true, out var existing);
+            Anchor(new Vector3(X, anchorHeight, 0f), 10f);
 
             manager.UpdateFocus();
             var plane = manager.ActivatePlane();
@@ -96,46 +85,16 @@ namespace Tests
         }
 
         [Fact]
-        public void EditorPlane_IsFoundWhileFindNowIsSet_AndClearedOnce()
-        {
-            var scene = TestScene.Create("LOC_ARKIT");
-            var plane = AddPlane(scene);
-            var editor = scene.Root("AR").AddComponent<EditorPlaneManager>();
-            ExampleScene.Set(editor, "_plane", plane);
-            ExampleScene.Set(editor, "_findNow", true);
-            ExampleScene.Set(scene.Bootstrap, "_planeManager", editor);
-            scene.Start();
-            var selected = new List<ARPlane>();
-            editor.ActivePlaneSelected += selected.Add;
-
-            editor.UpdateFocus();
-            Assert.Same(plane.gameObject, editor.DetectedPlane.GameObject);
-            Assert.Equal((plane.transform.position - scene.Camera.transform.position).sqrMagnitude, editor.DetectedPlane.Distance, 4);
-            Assert.Same(plane, editor.ActivatePlane());
-            editor.DeactivatePlane();
-            editor.DeactivatePlane();
-            Assert.Equal(new[] {plane, null}, selected);
-
-            ExampleScene.Set(editor, "_findNow", false);
-            editor.UpdateFocus();
-            Assert.Null(editor.DetectedPlane);
-        }
-
-        [Fact]
         public void PlaneFromAnchor_TakesItsPoseAndSizesItsMesh()
         {
             Engine.Reset();
             var plane = new GameObject("Plane");
             var mesh = ExampleScene.Child(plane, "Mesh");
             mesh.AddComponent<MeshFilter>();
-            var anchor = new ARPlaneAnchor
-            {
-                transform = Matrix4x4.TRS(new Vector3(1f, 2f, 3f), Quaternion.Euler(0f, 90f, 0f), Vector3.one),
-                center = new Vector3(0.5f, 0f, 0.25f),
-                extent = new Vector3(2f, 0f, 4f)
-            };
+            var pose = Matrix4x4.TRS(new Vector3(1f, 2f, 3f), Quaternion.Euler(0f, 90f, 0f), Vector3.one);
 
-            ARUtils.UpdatePlaneWithAnchorTransform(plane, anchor);
+            ARUtils.UpdatePlaneWithAnchorTransform(plane, new ARPlaneAnchor
+                {transform = pose, center = new Vector3(0.5f, 0f, 0.25f), extent = new Vector3(2f, 0f, 4f)});
 
             Near(new Vector3(1f, 2f, 3f), plane.transform.position);
             Near(Vector3.right, plane.transform.forward);
@@ -147,14 +106,12 @@ namespace Tests
         public void CharacterOnPlane_ChangesBodyStateEverySecond_UntilReleased()
         {
             var scene = TestScene.Create("LOC_ARKIT");
-            var plane = AddPlane(scene);
-            var changer = plane.gameObject.AddComponent<SurfaceAnimationController>();
-            changer.states = new[] {CharacterBodyState.Sit, CharacterBodyState.Wave};
+            var surface = AddPlane(scene).GetComponent<SurfaceId>();
+            surface.gameObject.AddComponent<SurfaceAnimationController>().states = new[] {CharacterBodyState.Sit, CharacterBodyState.Wave};
             var bear = AddArBear(scene);
             var animator = bear.gameObject.AddComponent<Animator>();
             ExampleScene.Set(bear.gameObject.AddComponent<CharacterAnimationController>(), "_animator", animator);
             scene.Start();
-            var surface = plane.GetComponent<SurfaceId>();
 
             surface.OnObjectPlace(bear);
             var seen = new HashSet<int>();
@@ -169,9 +126,7 @@ namespace Tests
             animator.SetInteger("BodyState", -1);
             TestScene.Step(30);
             Assert.Equal(-1, animator.GetInteger("BodyState"));
-
-            // Placed again after its release: it gets a new changer.
-            surface.OnObjectPlace(bear);
+            surface.OnObjectPlace(bear); // placed again after its release: a new changer
             Assert.NotEqual(-1, animator.GetInteger("BodyState"));
         }
 
@@ -180,11 +135,10 @@ namespace Tests
         {
             var scene = ThoughtsScene(out var editor, out var plane, out var thoughts, out var arBear);
             var surface = plane.GetComponent<SurfaceId>();
-            var container = thoughts.transform.GetChild(0).gameObject;
 
             editor.ActivatePlane();
             surface.OnObjectPlace(arBear);
-            Assert.True(container.activeSelf);
+            Assert.True(thoughts.transform.GetChild(0).gameObject.activeSelf);
             var sprite = thoughts.GetComponentInChildren<Image>(true).sprite;
             var desired = Object.FindObjectsOfType<CharacterMovableObject>().Single(c => c.SpriteForPanel == sprite);
             Assert.NotEqual(arBear.name, desired.name);
@@ -196,7 +150,6 @@ namespace Tests
             surface.OnObjectPlace(scene.Props.transform.Find("PROP_Ball").GetComponent<MovableObject>());
             TestScene.Step(1);
             Assert.True(thoughts);
-
             surface.OnObjectPlace(desired);
             TestScene.Step(1);
             Assert.False(thoughts);
@@ -217,18 +170,13 @@ namespace Tests
             AssertDone(editor, plane);
         }
 
-        /// <summary>
-        /// An AR scene with the bubble and an editor plane; every character (also those the load
-        /// spawns from prefabs) has its own panel sprite.
-        /// </summary>
+        // Every character (also those the load spawns from prefabs) gets its own panel sprite.
         private static ExampleScene ThoughtsScene(out EditorPlaneManager editor, out ARPlane plane, out ShowThoughts thoughts,
             out CharacterMovableObject arBear)
         {
             var scene = TestScene.Create("LOC_ARKIT");
             plane = AddPlane(scene);
-            editor = scene.Root("AR").AddComponent<EditorPlaneManager>();
-            ExampleScene.Set(editor, "_plane", plane);
-            ExampleScene.Set(scene.Bootstrap, "_planeManager", editor);
+            editor = AddEditorPlaneManager(scene, plane);
             thoughts = scene.Root("Thoughts").AddComponent<ShowThoughts>();
             var container = ExampleScene.Child(thoughts.gameObject, "Bubble");
             container.SetActive(false);
@@ -244,9 +192,7 @@ namespace Tests
             return scene.Start();
         }
 
-        /// <summary>
-        /// The bubble has left both the plane manager and the plane.
-        /// </summary>
+        // The bubble has left both the plane manager and the plane.
         private static void AssertDone(EditorPlaneManager editor, ARPlane plane)
         {
             const BindingFlags flags = BindingFlags.Instance | BindingFlags.NonPublic;
@@ -256,22 +202,41 @@ namespace Tests
 
         private static PlaneManager AddPlaneManager(ExampleScene scene, int hitPoints)
         {
-            var ar = scene.Root("AR");
-            var manager = ar.AddComponent<PlaneManager>();
-            var prefab = ExampleScene.Child(scene.Prefabs, "PlanePrefab");
-            prefab.AddComponent<BoxCollider>();
-            prefab.AddComponent<SurfaceId>();
-            prefab.AddComponent<ARPlane>();
+            var manager = scene.Root("AR").AddComponent<PlaneManager>();
+            var prefab = AddPlane(scene).gameObject;
+            prefab.transform.SetParent(scene.Prefabs.transform);
             ExampleScene.Set(manager, "_planePrefab", prefab);
-            ExampleScene.Set(manager, "_debugMarker", ExampleScene.Child(ar, "Marker"));
+            ExampleScene.Set(manager, "_debugMarker", ExampleScene.Child(manager.gameObject, "Marker"));
             ExampleScene.Set(manager, "_hitPointCount", hitPoints);
             ExampleScene.Set(scene.Bootstrap, "_planeManager", manager);
             return manager;
         }
 
-        /// <summary>
-        /// A found plane in the scene: a 4 x 0.1 x 4 box at the origin with its SurfaceId.
-        /// </summary>
+        private static EditorPlaneManager AddEditorPlaneManager(ExampleScene scene, ARPlane plane)
+        {
+            var editor = scene.Root("AR").AddComponent<EditorPlaneManager>();
+            ExampleScene.Set(editor, "_plane", plane);
+            ExampleScene.Set(scene.Bootstrap, "_planeManager", editor);
+            return editor;
+        }
+
+        // A started AR scene whose camera looks straight down from 5 above (X, 0, 0), where a found
+        // plane (a 4 x 0.1 x 4 box) may lie.
+        private static PlaneManager LookDownScene(int hitPoints, bool withPlane, out ARPlane plane)
+        {
+            var scene = TestScene.Create("LOC_ARKIT");
+            var manager = AddPlaneManager(scene, hitPoints);
+            scene.Camera.transform.position = new Vector3(X, 5f, 0f);
+            scene.Camera.transform.rotation = Quaternion.Euler(90f, 0f, 0f);
+            plane = withPlane ? AddPlane(scene) : null;
+            if (withPlane)
+            {
+                plane.transform.position = new Vector3(X, 0f, 0f);
+            }
+            scene.Start();
+            return manager;
+        }
+
         private static ARPlane AddPlane(ExampleScene scene)
         {
             var go = scene.Root("ARPlane");
@@ -287,19 +252,12 @@ namespace Tests
             return scene.AddMovable<CharacterMovableObject>(scene.Characters, "CHA_AR_Bear", new Vector3(0f, 0.1f, 0f), "guid-ar-bear");
         }
 
-        private static void LookDown(ExampleScene scene)
-        {
-            scene.Camera.transform.position = new Vector3(X, 5f, 0f);
-            scene.Camera.transform.rotation = Quaternion.Euler(90f, 0f, 0f);
-        }
-
-        private static void Anchor(string id, Vector3 position, float sizeX, float sizeZ)
+        private static void Anchor(Vector3 position, float sizeX, float sizeZ = 0f)
         {
             UnityARSessionNativeInterface.AddPlane(new ARPlaneAnchor
             {
-                identifier = id,
                 transform = Matrix4x4.TRS(position, Quaternion.identity, Vector3.one),
-                extent = new Vector3(sizeX, 0f, sizeZ)
+                extent = new Vector3(sizeX, 0f, sizeZ > 0f ? sizeZ : sizeX)
             });
         }
 

@@ -12,9 +12,7 @@ using Xunit;
 
 namespace Tests
 {
-    /// <summary>
-    /// Jobs 18-20: UI layout, visual effects, object timers, visibility and sound.
-    /// </summary>
+    /// <summary>Jobs 18-20: UI layout, visual effects, timers, visibility and sound.</summary>
     public class LayoutVisualTests
     {
         private static void Near(Vector2 expected, Vector2 actual)
@@ -29,10 +27,6 @@ namespace Tests
         public void CurtainController_ClosesRunsTheCallbackOnceAndOpens()
         {
             var scene = TestScene.Create();
-            var ui = scene.UIController.GetComponent<RectTransform>();
-            ui.anchorMin = Vector2.zero;
-            ui.anchorMax = Vector2.one;
-            ui.sizeDelta = Vector2.zero;
             var curtain = Child(scene.Ui, "Curtain");
             curtain.AddComponent<RectTransform>();
             var controller = curtain.AddComponent<CurtainController>();
@@ -45,13 +39,13 @@ namespace Tests
             controller.CloseOpenCurtain(() => calls++);
             TestScene.Step(4, 0.3f);
 
-            // Half the UI's 1024 wide, times the panel's scale twice.
-            Assert.Equal(512f, left.position.x, 3);
-            Assert.Equal(2048f, right.position.x, 3);
+            // Half the UI's width (100), times the panel's scale twice.
+            Assert.Equal(50f, left.position.x, 3);
+            Assert.Equal(200f, right.position.x, 3);
             Assert.Equal(1, calls);
             TestScene.Step(5, 0.3f);
             Assert.Equal(0f, left.position.x, 3);
-            Assert.Equal(1024f, right.position.x, 3);
+            Assert.Equal(100f, right.position.x, 3);
             Assert.Equal(1, calls);
         }
 
@@ -95,17 +89,23 @@ namespace Tests
             Assert.Equal(new Vector3(512f, 384f, 0f), background.transform.position);
         }
 
+        /// <summary>The 2D physics' part (none in the stand-ins): it sends the trigger messages.</summary>
         [Fact]
-        public void GuiPanel_ShowsAndHidesItself()
+        public void CollisionUI_ReportsTriggerEnterAndExit()
         {
             var scene = TestScene.Create();
-            IGuiPanel panel = Child(scene.Ui, "Panel").AddComponent<GuiPanel>();
+            var trigger = Child(scene.Ui, "CraftTrigger").AddComponent<CollisionUI>();
+            var cloth = Child(scene.Ui, "Cloth").AddComponent<Collider2D>();
             scene.Start();
+            var seen = new List<GameObject>();
+            trigger.CollisionEnter += seen.Add;
+            trigger.CollisionExit += seen.Add;
 
-            panel.Hide();
-            Assert.False(((GuiPanel)panel).gameObject.activeSelf);
-            panel.Show();
-            Assert.True(((GuiPanel)panel).gameObject.activeSelf);
+            trigger.gameObject.SendMessage("OnTriggerEnter2D", cloth);
+            trigger.gameObject.SendMessage("OnTriggerExit2D", cloth);
+
+            // Exit names no object.
+            Assert.Equal(new[] { cloth.gameObject, null }, seen);
         }
 
         [Fact]
@@ -129,21 +129,18 @@ namespace Tests
 
             Near(new Vector2(0.5f, 0.25f) * Time.time, waterRenderer.material.mainTextureOffset);
             Assert.Equal(2003, waterRenderer.material.renderQueue);
-            // The floor's timer runs a frame behind, at 0.25 a second; the offsets wrap past 1.
+            // The floor's timer (0.25 a second) is a frame behind; offsets wrap past 1.
             var timer = 0.25f * (Time.time - Time.deltaTime);
             Assert.Equal(0.5f * timer % 1f, floorRenderer.material.GetFloat("_Offset_uv_X"), 3);
             Assert.Equal(0.3f * timer % 1f, floorRenderer.material.GetFloat("_Offset_uv_Y"), 3);
-            // 0.01 a physics step: 101 steps.
+            // 0.01 a physics step, 101 steps.
             Assert.Equal(1.01f * 0.1f, image.material.GetFloat("_OffsetX"), 3);
             Assert.Equal(1.01f * 0.23f % 1f, image.material.GetFloat("_OffsetY"), 3);
             sky.SetActive(false);
             Assert.Equal(0f, image.material.GetFloat("_OffsetY"));
         }
 
-        /// <summary>
-        /// A 4x4 sheet: the cell is the node's value times the scale plus the index offset,
-        /// rounded, counted row by row.
-        /// </summary>
+        /// <summary>4x4 cells, row by row: node value x scale + index offset, rounded.</summary>
         [Fact]
         public void UVAnimation_ShowsTheCellOfItsNodesValue()
         {

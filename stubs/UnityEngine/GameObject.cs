@@ -174,6 +174,16 @@ namespace UnityEngine
 
         public void SendMessage(string methodName, SendMessageOptions options = SendMessageOptions.RequireReceiver)
         {
+            Send(methodName, options);
+        }
+
+        public void SendMessage(string methodName, object value, SendMessageOptions options = SendMessageOptions.RequireReceiver)
+        {
+            Send(methodName, options, value);
+        }
+
+        private void Send(string methodName, SendMessageOptions options, params object[] args)
+        {
             if (!activeInHierarchy)
             {
                 return;
@@ -181,7 +191,7 @@ namespace UnityEngine
             bool received = false;
             foreach (var c in _components.OfType<MonoBehaviour>().ToArray())
             {
-                received |= Engine.Send(c, methodName);
+                received |= Engine.Send(c, methodName, args);
             }
             if (!received && options == SendMessageOptions.RequireReceiver)
             {

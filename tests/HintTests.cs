@@ -1,0 +1,151 @@
+using System.Collections.Generic;
+using System.Linq;
+using DRARITEC.Hint;
+using DRARITEC.Manipulation.Controllers;
+using DRARITEC.Manipulation.Drop;
+using Example;
+using UnityEngine;
+using UnityEngine.EventSystems;
+using UnityEngine.Purchasing;
+using Xunit;
+
+namespace Tests
+{
+    /// <summary>
+    /// Job 9: hints from Config/HintsConfig in the room scene, with the bear's head and hand slots.
+    /// </summary>
+    public class HintTests
+    {
+        [Fact]
+        public void GameplayHint_ShowsOnItsPlacement_AndHidesWhenTheOtherIsDone()
+        {
+            var scene = RoomScene(out var bear, out var head, out var hand, out var hints);
+            Assert.Equal(new[] {"GH_HatOnHead", "GH_BallInHand"}, hints.GameplayHintDatas.Select(h => h.Id));
+            Assert.DoesNotContain(hints.RandomHintDatas, h => h.Id == "HINT_TapStone"); // LOC_Garden's
+
+            Drop(scene, "CLO_Hat", head); // the ball's hint, its satisfaction, is still unmet
+            var hatHint = Assert.Single(hints.GameplayHintInstances);
+            Assert.Equal("GH_HatOnHead", hatHint.GetId());
+            Assert.True(hatHint.IsVisible);
+            Assert.Same(bear, hatHint.Owner);
+
+            Drop(scene, "PROP_Ball", hand); // its satisfaction, the hat's hint, is met: nothing new shows
+            Assert.False(hatHint.IsVisible);
+            Assert.False(hints.GameplayHintInstances.Single(h => h.GetId() == "GH_BallInHand").IsVisible);
+        }
+
+        [Fact]
+        public void RandomHints_ComeOnTheCycle_ToTheOtherHeroEachTime_WithAPayHintInTurn()
+        {
+            var bunny = default(CharacterMovableObject);
+            var scene = RoomScene(out var bear, out _, out _, out var hints, s =>
+            {
+                bunny = AddBunny(s);
+                ExampleScene.Set(s.HintManager, "_cyclePayHint", 1);
+                StandInStore.Owned["com.fenbemex.bears3.team"] = "test's receipt"; // the bunny's pack, bought before
+                PlayerPrefs.SetInt("IAP_com.fenbemex.bears3.team", 1);
+            });
+            var shown = new List<(Hint hint, CharacterMovableObject owner)>();
+            for (var i = 0; i < 200 && shown.Count < 3; i++)
+            {
+                TestScene.Step(1);
+                var last = hints.LastHintInstance;
+                if (last != null && (shown.Count == 0 || shown.Last().hint != last))
+                {
+                    shown.Add((last, last.Owner));
+                }
+            }
+
+            Assert.Equal(new[] {false, true, false}, shown.Select(s => s.hint.Data.PayHint));
+            Assert.Equal(new HashSet<CharacterMovableObject> {bear, bunny}, shown.Take(2).Select(s => s.owner).ToHashSet());
+            Assert.Same(shown[0].owner, shown[2].owner);
+        }
+
+        [Fact]
+        public void WithOnlyTheLastHeroLeft_TheDrawGivesUp_AndAnOwnerNoLongerAHeroIsCleared()
+        {
+            var bunny = default(CharacterMovableObject);
+            var scene = RoomScene(out var bear, out _, out _, out var hints, s => bunny = AddBunny(s)); // unpaid: never drawn
+            bunny.gameObject.SetActive(false); // leaves the heroes at the next reinit, after the first show
+            StepUntil(() => hints.LastHintInstance != null);
+            var first = hints.LastHintInstance;
+            Assert.Same(bear, first.Owner);
+
+            var other = hints.RandomHintsInstances.First(h => h != first && !h.Data.PayHint);
+            other.Owner = bunny; // shown to the bunny before
+            hints.DebugHint = other;
+            StepUntil(() => hints.DebugHint == null);
+
+            Assert.Null((object) other.Owner);
+            Assert.False(other.IsVisible);
+            Assert.Same(first, hints.LastHintInstance);
+        }
+
+        [Fact]
+        public void AVisiblePick_EndsItsFrame_AndTheNextFrameDrawsAgain()
+        {
+            var scene = RoomScene(out _, out var head, out _, out var hints);
+            Drop(scene, "CLO_Hat", head);
+            hints.DebugHint = hints.GameplayHintInstances.Single(); // on screen: skipped
+
+            StepUntil(() => hints.DebugHint == null);
+            Assert.Null(hints.LastHintInstance);
+            TestScene.Step(1);
+            Assert.NotNull(hints.LastHintInstance);
+        }
+
+        /// <summary>
+        /// The room with the bear's slots "Head" and "RightHand", started and with its hints loaded.
+        /// </summary>
+        private static ExampleScene RoomScene(out CharacterMovableObject bear, out SlotDropDetector head, out SlotDropDetector hand,
+            out HintManager hints, System.Action<ExampleScene> add = null)
+        {
+            var scene = TestScene.Create();
+            bear = scene.Characters.transform.Find("CHA_Bear").GetComponent<CharacterMovableObject>();
+            head = Slot(scene, bear, "Head", new Vector3(0f, 1.3f, 0f), "guid-bear-head");
+            hand = Slot(scene, bear, "RightHand", new Vector3(0.6f, 0.6f, 0f), "guid-bear-hand");
+            add?.Invoke(scene);
+            scene.Prefabs.transform.Find("Hint").gameObject.SetActive(false); // TEMP
+            scene.Start();
+            TestScene.Step(1);
+            hints = scene.HintManager;
+            System.Console.WriteLine("DBG chars: " + string.Join(",", scene.ObjectIndexer.PanelState.Characters.Keys) + " movables " + HintManager.MovableObjects.Count + " randoms " + hints.RandomHintsInstances.Count + " vis " + hints.RandomHintsInstances.Count(h => h.IsVisible));
+            return scene;
+        }
+
+        private static SlotDropDetector Slot(ExampleScene scene, MovableObject owner, string name, Vector3 at, string guid)
+        {
+            var go = ExampleScene.Child(owner.gameObject, name);
+            go.transform.localPosition = at;
+            go.AddComponent<BoxCollider>().size = Vector3.one * 0.4f;
+            var slot = go.AddComponent<SlotDropDetector>();
+            scene.AddGuid(slot, guid);
+            return slot;
+        }
+
+        private static CharacterMovableObject AddBunny(ExampleScene scene)
+        {
+            return scene.AddMovable<CharacterMovableObject>(scene.Characters, "CHA_Bunny", new Vector3(4f, 0f, 0f), "guid-bunny");
+        }
+
+        /// <summary>
+        /// A finger takes the item and lets it go over the target.
+        /// </summary>
+        private static void Drop(ExampleScene scene, string item, Component target)
+        {
+            var pointer = new PointerEventData(EventSystem.current) {position = scene.Camera.WorldToScreenPoint(target.transform.position)};
+            var movable = scene.Props.transform.Find(item).GetComponent<MovableObject>();
+            movable.OnPointerDownStart(pointer);
+            movable.OnPointerUp(pointer);
+        }
+
+        private static void StepUntil(System.Func<bool> done)
+        {
+            for (var i = 0; i < 300 && !done(); i++)
+            {
+                TestScene.Step(1);
+            }
+            Assert.True(done());
+        }
+    }
+}
