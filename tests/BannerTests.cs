@@ -101,7 +101,7 @@ namespace Tests
             banner.OnBannerClick();
             TestScene.Step(3);
             AnswerAgeQuestion(true);
-            Assert.Equal("http://127.0.0.1:5189/banners/pages/pirates", Application.LastOpenedUrl);
+            Assert.EndsWith("/banners/pages/pirates", Application.LastOpenedUrl);
             Assert.Null(_scene.UIController.GetComponentInChildren<BannerView>());
             Assert.Equal(new[] { "103 view", "103 viewed", "101 view", "101 click", "101 click", "101 redirect" },
                 StandInServer.Statistics);

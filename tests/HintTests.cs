@@ -19,7 +19,7 @@ namespace Tests
         [Fact]
         public void GameplayHint_ShowsOnItsPlacement_AndHidesWhenTheOtherIsDone()
         {
-            var scene = RoomScene(out var bear, out var head, out var hand, out var hints);
+            var scene = RoomScene(out var bear, out var head, out var hand, out var hints, out _);
             Assert.Equal(new[] {"GH_HatOnHead", "GH_BallInHand"}, hints.GameplayHintDatas.Select(h => h.Id));
             Assert.DoesNotContain(hints.RandomHintDatas, h => h.Id == "HINT_TapStone"); // LOC_Garden's
 
@@ -37,10 +37,8 @@ namespace Tests
         [Fact]
         public void RandomHints_ComeOnTheCycle_ToTheOtherHeroEachTime_WithAPayHintInTurn()
         {
-            var bunny = default(CharacterMovableObject);
-            var scene = RoomScene(out var bear, out _, out _, out var hints, s =>
+            RoomScene(out var bear, out _, out _, out var hints, out var bunny, s =>
             {
-                bunny = AddBunny(s);
                 ExampleScene.Set(s.HintManager, "_cyclePayHint", 1);
                 StandInStore.Owned["com.fenbemex.bears3.team"] = "test's receipt"; // the bunny's pack, bought before
                 PlayerPrefs.SetInt("IAP_com.fenbemex.bears3.team", 1);
@@ -64,8 +62,7 @@ namespace Tests
         [Fact]
         public void WithOnlyTheLastHeroLeft_TheDrawGivesUp_AndAnOwnerNoLongerAHeroIsCleared()
         {
-            var bunny = default(CharacterMovableObject);
-            var scene = RoomScene(out var bear, out _, out _, out var hints, s => bunny = AddBunny(s)); // unpaid: never drawn
+            RoomScene(out var bear, out _, out _, out var hints, out var bunny); // the bunny is unpaid: never drawn
             bunny.gameObject.SetActive(false); // leaves the heroes at the next reinit, after the first show
             StepUntil(() => hints.LastHintInstance != null);
             var first = hints.LastHintInstance;
@@ -73,7 +70,7 @@ namespace Tests
 
             var other = hints.RandomHintsInstances.First(h => h != first && !h.Data.PayHint);
             other.Owner = bunny; // shown to the bunny before
-            hints.DebugHint = other;
+            hints.DebugHint = other; // the inspector's pick for the next draw
             StepUntil(() => hints.DebugHint == null);
 
             Assert.Null((object) other.Owner);
@@ -84,9 +81,9 @@ namespace Tests
         [Fact]
         public void AVisiblePick_EndsItsFrame_AndTheNextFrameDrawsAgain()
         {
-            var scene = RoomScene(out _, out var head, out _, out var hints);
-            Drop(scene, "CLO_Hat", head);
-            hints.DebugHint = hints.GameplayHintInstances.Single(); // on screen: skipped
+            var scene = RoomScene(out _, out _, out var hand, out var hints, out _);
+            Drop(scene, "PROP_Ball", hand);
+            hints.DebugHint = hints.GameplayHintInstances.Single(); // the inspector's pick, on screen: skipped
 
             StepUntil(() => hints.DebugHint == null);
             Assert.Null(hints.LastHintInstance);
@@ -95,21 +92,23 @@ namespace Tests
         }
 
         /// <summary>
-        /// The room with the bear's slots "Head" and "RightHand", started and with its hints loaded.
+        /// The room with the bear's slots "Head" and "RightHand" and a bunny, started and with its
+        /// hints loaded.
         /// </summary>
         private static ExampleScene RoomScene(out CharacterMovableObject bear, out SlotDropDetector head, out SlotDropDetector hand,
-            out HintManager hints, System.Action<ExampleScene> add = null)
+            out HintManager hints, out CharacterMovableObject bunny, System.Action<ExampleScene> add = null)
         {
             var scene = TestScene.Create();
             bear = scene.Characters.transform.Find("CHA_Bear").GetComponent<CharacterMovableObject>();
             head = Slot(scene, bear, "Head", new Vector3(0f, 1.3f, 0f), "guid-bear-head");
             hand = Slot(scene, bear, "RightHand", new Vector3(0.6f, 0.6f, 0f), "guid-bear-hand");
+            // The characters the panel knows (the heroes), as an earlier session saved them.
+            PlayerPrefs.SetString("State_Panel", "{\"Format\":27,\"GroupStates\":[],\"Characters\":{\"CHA_Bear\":\"LOC_Room\",\"CHA_Bunny\":\"LOC_Room\"}}");
+            bunny = scene.AddMovable<CharacterMovableObject>(scene.Characters, "CHA_Bunny", new Vector3(4f, 0f, 0f), "guid-bunny");
             add?.Invoke(scene);
-            scene.Prefabs.transform.Find("Hint").gameObject.SetActive(false); // TEMP
             scene.Start();
             TestScene.Step(1);
             hints = scene.HintManager;
-            System.Console.WriteLine("DBG chars: " + string.Join(",", scene.ObjectIndexer.PanelState.Characters.Keys) + " movables " + HintManager.MovableObjects.Count + " randoms " + hints.RandomHintsInstances.Count + " vis " + hints.RandomHintsInstances.Count(h => h.IsVisible));
             return scene;
         }
 
@@ -121,11 +120,6 @@ namespace Tests
             var slot = go.AddComponent<SlotDropDetector>();
             scene.AddGuid(slot, guid);
             return slot;
-        }
-
-        private static CharacterMovableObject AddBunny(ExampleScene scene)
-        {
-            return scene.AddMovable<CharacterMovableObject>(scene.Characters, "CHA_Bunny", new Vector3(4f, 0f, 0f), "guid-bunny");
         }
 
         /// <summary>
