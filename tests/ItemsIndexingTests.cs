@@ -99,8 +99,9 @@ namespace Tests
             Assert.Equal("Lit", config.GetItemInfo("PROP_Bulb").StateChanges["PROP_Key"][0].To);
 
             var key = config.GetItemInfo("PROP_Key").Type;
-            Assert.True(key.HasFlag(ItemType.Prop | ItemType.Instrument));
-            Assert.False(key.HasFlag(ItemType.Prop | ItemType.Cloth));
+            // Called by name: key.HasFlag(...) binds to System.Enum.HasFlag, not the game's helper.
+            Assert.True(ItemTypeHelper.HasFlag(key, ItemType.Prop | ItemType.Instrument));
+            Assert.False(ItemTypeHelper.HasFlag(key, ItemType.Prop | ItemType.Cloth));
             Assert.True(key.HasAnyFlag(ItemType.Prop | ItemType.Cloth));
             Assert.False(key.HasAnyFlag(ItemType.Cloth));
             Assert.True(config.GetItemInfo("PROP_Ball").FloatMethod.IsFloatInWater());

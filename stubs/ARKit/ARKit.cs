@@ -1,7 +1,7 @@
 // Stands in for the Unity ARKit plug-in (UnityEngine.XR.iOS, and the global UnityARCameraNearFar).
 // There is no camera tracking: the stand-in works in Unity's world space. Planes are put there by the
 // example or a test through the stand-in's own UnityARSessionNativeInterface.AddPlane(ARPlaneAnchor)
-// (RemovePlane / ClearPlanes); HitTest casts the ray through Camera.main at the viewport point and
+// HitTest casts the ray through Camera.main at the viewport point and
 // meets those planes.
 using System.Collections.Generic;
 using UnityEngine;
@@ -16,7 +16,6 @@ namespace UnityEngine.XR.iOS
     {
         ARHitTestResultTypeFeaturePoint = 1,
         ARHitTestResultTypeHorizontalPlane = 2,
-        ARHitTestResultTypeVerticalPlane = 4,
         ARHitTestResultTypeExistingPlane = 8,
         ARHitTestResultTypeExistingPlaneUsingExtent = 16
     }
@@ -30,7 +29,6 @@ namespace UnityEngine.XR.iOS
     /// <summary>A plane: its pose (transform), the centre of its extent in the plane's space, and its size along x and z.</summary>
     public struct ARPlaneAnchor
     {
-        public string identifier;
         public Matrix4x4 transform;
         public Vector3 center;
         public Vector3 extent;
@@ -38,12 +36,8 @@ namespace UnityEngine.XR.iOS
 
     public struct ARHitTestResult
     {
-        public ARHitTestResultType type;
         public double distance;
-        public Matrix4x4 localTransform;
         public Matrix4x4 worldTransform;
-        public string anchorIdentifier;
-        public bool isValid;
     }
 
     public static class UnityARMatrixOps
@@ -73,10 +67,6 @@ namespace UnityEngine.XR.iOS
         public static UnityARSessionNativeInterface GetARSessionNativeInterface() => Session;
 
         public static void AddPlane(ARPlaneAnchor anchor) => Planes.Add(anchor);
-
-        public static void RemovePlane(string identifier) => Planes.RemoveAll(p => p.identifier == identifier);
-
-        public static void ClearPlanes() => Planes.Clear();
 
         /// <summary>
         /// Hits of the ray through Camera.main at the viewport point: ExistingPlaneUsingExtent within a plane's
@@ -120,12 +110,8 @@ namespace UnityEngine.XR.iOS
                 var world = Matrix4x4.TRS(hit, rotation, Vector3.one);
                 results.Add(new ARHitTestResult
                 {
-                    type = types,
                     distance = (hit - camera.transform.position).magnitude,
-                    localTransform = plane.transform.inverse * world,
-                    worldTransform = world,
-                    anchorIdentifier = plane.identifier,
-                    isValid = true
+                    worldTransform = world
                 });
             }
             results.Sort((a, b) => a.distance.CompareTo(b.distance));

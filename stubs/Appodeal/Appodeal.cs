@@ -1,7 +1,7 @@
 // Stands in for the Appodeal Unity SDK 2.x (AppodealAds.Unity.Api.Appodeal and the video listener
 // interfaces of AppodealAds.Unity.Common). No ad network is reached: nothing is loaded (isLoaded false,
-// show false) unless a test's own call Appodeal.SetLoaded(true); a shown ad is used up. The SDK's
-// callbacks are the test's to make, on the listeners kept in RewardedVideoListener / NonSkippableVideoListener.
+// show false) unless a test's own call Appodeal.SetLoaded(true); a shown ad is used up. No listener
+// callback is ever made.
 using UnityEngine;
 
 namespace AppodealAds.Unity.Common
@@ -38,17 +38,11 @@ namespace AppodealAds.Unity.Api
             Engine.Resetting += () =>
             {
                 _loaded = false;
-                AppKey = null;
-                RewardedVideoListener = null;
-                NonSkippableVideoListener = null;
                 ShowCount = 0;
             };
         }
 
         // The stand-in's own read-back and switch.
-        public static string AppKey { get; private set; }
-        public static IRewardedVideoAdListener RewardedVideoListener { get; private set; }
-        public static INonSkippableVideoAdListener NonSkippableVideoListener { get; private set; }
         public static int ShowCount { get; private set; }
 
         public static void SetLoaded(bool loaded) => _loaded = loaded;
@@ -57,11 +51,17 @@ namespace AppodealAds.Unity.Api
         {
         }
 
-        public static void setRewardedVideoCallbacks(IRewardedVideoAdListener listener) => RewardedVideoListener = listener;
+        public static void setRewardedVideoCallbacks(IRewardedVideoAdListener listener)
+        {
+        }
 
-        public static void setNonSkippableVideoCallbacks(INonSkippableVideoAdListener listener) => NonSkippableVideoListener = listener;
+        public static void setNonSkippableVideoCallbacks(INonSkippableVideoAdListener listener)
+        {
+        }
 
-        public static void initialize(string appKey, int adTypes) => AppKey = appKey;
+        public static void initialize(string appKey, int adTypes)
+        {
+        }
 
         public static bool isLoaded(int adTypes) => _loaded;
 

@@ -1,6 +1,6 @@
-// Stands in for DOTween (DG.Tweening): Tween, Tweener, TweenCallback, Ease and the shortcut extensions the
+// Stands in for DOTween (DG.Tweening): Tween, Tweener, TweenCallback and the shortcut extensions the
 // game calls. A tween starts on the next Engine.Step, takes its start value then, moves the value on every
-// Step (DOTween's default ease OutQuad unless SetEase), and calls OnComplete once it reaches the end.
+// Step (DOTween's default ease, OutQuad), and calls OnComplete once it reaches the end.
 // A tween whose target was destroyed is dropped; Engine.Reset forgets every tween.
 using System;
 using System.Collections.Generic;
@@ -11,24 +11,14 @@ namespace DG.Tweening
 {
     public delegate void TweenCallback();
 
-    public enum Ease
-    {
-        Linear,
-        InQuad,
-        OutQuad,
-        InOutQuad
-    }
-
     public abstract class Tween
     {
         private static readonly List<Tween> Running = new List<Tween>();
 
         internal object _target;
         internal float _duration;
-        internal float _delay;
         internal float _elapsed;
         internal bool _started;
-        internal Ease _ease = Ease.OutQuad;
         internal TweenCallback _onComplete;
         private Action _begin;
         private Action<float> _apply;
@@ -54,24 +44,6 @@ namespace DG.Tweening
             Running.Add(this);
         }
 
-        /// <summary>Stops the tween where it is; with complete, it jumps to the end and calls OnComplete first.</summary>
-        public void Kill(bool complete = false)
-        {
-            if (!Running.Remove(this))
-            {
-                return;
-            }
-            if (complete)
-            {
-                if (!_started)
-                {
-                    _begin();
-                }
-                _apply(1f);
-                _onComplete?.Invoke();
-            }
-        }
-
         private void Advance(float dt)
         {
             if (_target is UnityEngine.Object o && o == null)
@@ -81,37 +53,16 @@ namespace DG.Tweening
             }
             if (!_started)
             {
-                _delay -= dt;
-                if (_delay > 0f)
-                {
-                    return;
-                }
-                dt = -_delay;
                 _started = true;
                 _begin();
             }
             _elapsed += dt;
             var p = _duration <= 0f ? 1f : Math.Min(1f, _elapsed / _duration);
-            _apply(Evaluate(p));
+            _apply(1f - (1f - p) * (1f - p));
             if (p >= 1f)
             {
                 Running.Remove(this);
                 _onComplete?.Invoke();
-            }
-        }
-
-        private float Evaluate(float p)
-        {
-            switch (_ease)
-            {
-                case Ease.Linear:
-                    return p;
-                case Ease.InQuad:
-                    return p * p;
-                case Ease.InOutQuad:
-                    return p < 0.5f ? 2f * p * p : 1f - 2f * (1f - p) * (1f - p);
-                default:
-                    return 1f - (1f - p) * (1f - p);
             }
         }
     }
@@ -131,18 +82,6 @@ namespace DG.Tweening
         public static T OnComplete<T>(this T t, TweenCallback action) where T : Tween
         {
             t._onComplete = action;
-            return t;
-        }
-
-        public static T SetEase<T>(this T t, Ease ease) where T : Tween
-        {
-            t._ease = ease;
-            return t;
-        }
-
-        public static T SetDelay<T>(this T t, float delay) where T : Tween
-        {
-            t._delay = delay;
             return t;
         }
     }

@@ -22,8 +22,6 @@ namespace UnityDI
             return this;
         }
 
-        public Container RegisterType<T>() where T : class => RegisterType<T, T>();
-
         /// <summary>TImpl is created on the first Resolve, built up, then kept.</summary>
         public Container RegisterType<TService, TImpl>() where TImpl : class, TService
         {

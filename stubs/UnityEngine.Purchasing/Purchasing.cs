@@ -41,14 +41,9 @@ namespace UnityEngine.Purchasing
 
     public enum PurchaseFailureReason
     {
-        PurchasingUnavailable,
-        ExistingPurchasePending,
-        ProductUnavailable,
-        SignatureInvalid,
-        UserCancelled,
-        PaymentDeclined,
-        DuplicateTransaction,
-        Unknown
+        PurchasingUnavailable = 0,
+        UserCancelled = 4,
+        DuplicateTransaction = 6
     }
 
     public class ProductDefinition
@@ -56,12 +51,9 @@ namespace UnityEngine.Purchasing
         public ProductDefinition(string id, ProductType type)
         {
             this.id = id;
-            this.type = type;
         }
 
         public string id { get; }
-
-        public ProductType type { get; }
     }
 
     public class Product

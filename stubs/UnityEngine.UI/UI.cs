@@ -1,6 +1,5 @@
 // Stands in for UnityEngine.UI's Graphic, Image, RawImage, Text and Outline: nothing is drawn; the values
 // set are kept. A Graphic without its own material gets one of its own on first read.
-using UnityEngine;
 
 namespace UnityEngine.UI
 {
@@ -9,8 +8,6 @@ namespace UnityEngine.UI
         private Material _material;
 
         public Color color { get; set; } = Color.white;
-
-        public bool raycastTarget { get; set; } = true;
 
         public Material material
         {
@@ -22,7 +19,6 @@ namespace UnityEngine.UI
     public class Image : Graphic
     {
         private Sprite _overrideSprite;
-        private float _fillAmount = 1f;
 
         public Sprite sprite { get; set; }
 
@@ -31,12 +27,6 @@ namespace UnityEngine.UI
         {
             get { return _overrideSprite != null ? _overrideSprite : sprite; }
             set { _overrideSprite = value; }
-        }
-
-        public float fillAmount
-        {
-            get { return _fillAmount; }
-            set { _fillAmount = Mathf.Clamp01(value); }
         }
     }
 
@@ -52,8 +42,5 @@ namespace UnityEngine.UI
 
     public class Outline : MonoBehaviour
     {
-        public Color effectColor { get; set; } = new Color(0f, 0f, 0f, 0.5f);
-
-        public Vector2 effectDistance { get; set; } = new Vector2(1f, -1f);
     }
 }

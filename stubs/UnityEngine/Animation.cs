@@ -54,8 +54,6 @@ namespace UnityEngine
             var hash = Animator.StringToHash(name);
             return hash == fullPathHash || hash == shortNameHash;
         }
-
-        public bool IsTag(string tag) => Animator.StringToHash(tag) == tagHash;
     }
 
     public class Animator : Behaviour
@@ -95,27 +93,13 @@ namespace UnityEngine
             }
         }
 
-        public string GetLayerName(int layer) => _layerNames[layer];
-
         public void SetBool(string name, bool value) => _parameters[name] = value;
 
         public bool GetBool(string name) => _parameters.TryGetValue(name, out var v) && v is bool b && b;
 
-        public void SetFloat(string name, float value) => _parameters[name] = value;
-
-        public float GetFloat(string name) => _parameters.TryGetValue(name, out var v) && v is float f ? f : 0f;
-
         public void SetInteger(string name, int value) => _parameters[name] = value;
 
         public int GetInteger(string name) => _parameters.TryGetValue(name, out var v) && v is int i ? i : 0;
-
-        /// <summary>A trigger stays set until ResetTrigger (no state machine consumes it).</summary>
-        public void SetTrigger(string name) => _parameters[name] = true;
-
-        public void ResetTrigger(string name) => _parameters[name] = false;
-
-        /// <summary>The stand-in's own read-back of a trigger.</summary>
-        public bool IsTriggerSet(string name) => GetBool(name);
 
         public void Play(string stateName, int layer = -1, float normalizedTime = float.NegativeInfinity)
         {
@@ -199,22 +183,10 @@ namespace UnityEngine
         {
             this.time = time;
             this.value = value;
-            inTangent = 0f;
-            outTangent = 0f;
-        }
-
-        public Keyframe(float time, float value, float inTangent, float outTangent)
-        {
-            this.time = time;
-            this.value = value;
-            this.inTangent = inTangent;
-            this.outTangent = outTangent;
         }
 
         public float time { get; set; }
         public float value { get; set; }
-        public float inTangent { get; set; }
-        public float outTangent { get; set; }
     }
 
     /// <summary>Evaluates linearly between keys, clamped to the first and last key.</summary>
@@ -229,16 +201,8 @@ namespace UnityEngine
 
         public AnimationCurve(params Keyframe[] keys)
         {
-            this.keys = keys;
+            _keys = (keys ?? new Keyframe[0]).OrderBy(k => k.time).ToArray();
         }
-
-        public Keyframe[] keys
-        {
-            get { return (Keyframe[])_keys.Clone(); }
-            set { _keys = (value ?? new Keyframe[0]).OrderBy(k => k.time).ToArray(); }
-        }
-
-        public int length => _keys.Length;
 
         public float Evaluate(float time)
         {
@@ -321,8 +285,6 @@ namespace UnityEngine
             return true;
         }
 
-        public bool IsPlaying(string name) => this[name]?.enabled == true;
-
         public void Stop()
         {
             foreach (var s in _states)
@@ -376,8 +338,6 @@ namespace UnityEngine
         public void Clear(bool withChildren = true)
         {
         }
-
-        public bool IsAlive(bool withChildren = true) => Systems(withChildren).Any(p => p.isPlaying);
 
         private IEnumerable<ParticleSystem> Systems(bool withChildren) =>
             withChildren ? GetComponentsInChildren<ParticleSystem>(true) : new[] { this };

@@ -31,8 +31,6 @@ namespace UnityEngine
 
         public T GetComponent<T>() => _gameObject.GetComponent<T>();
 
-        public Component GetComponent(Type type) => _gameObject.GetComponent(type);
-
         public Component GetComponent(string type) => _gameObject.GetComponent(type);
 
         public T GetComponentInChildren<T>(bool includeInactive = false) => _gameObject.GetComponentInChildren<T>(includeInactive);
@@ -42,8 +40,6 @@ namespace UnityEngine
         public Component[] GetComponentsInChildren(Type type, bool includeInactive = false) => _gameObject.GetComponentsInChildren(type, includeInactive);
 
         public T GetComponentInParent<T>() => _gameObject.GetComponentInParent<T>();
-
-        public T[] GetComponentsInParent<T>(bool includeInactive = false) => _gameObject.GetComponentsInParent<T>(includeInactive);
 
         public void SendMessage(string methodName, SendMessageOptions options = SendMessageOptions.RequireReceiver) =>
             _gameObject.SendMessage(methodName, options);

@@ -14,8 +14,6 @@ namespace UnityEngine
 
         public static float deltaTime { get; internal set; }
 
-        public static int frameCount { get; internal set; }
-
         /// <summary>Advanced by Engine.Step's deltaTime, like time.</summary>
         public static float realtimeSinceStartup => time;
     }
@@ -49,7 +47,6 @@ namespace UnityEngine
             DestroyPending();
             _frame++;
             _time += deltaTime;
-            Time.frameCount = _frame;
             Time.deltaTime = deltaTime;
             Time.time = (float)_time;
             foreach (var b in Running())
@@ -84,7 +81,6 @@ namespace UnityEngine
             Coroutines.Clear();
             _frame = 0;
             _time = 0;
-            Time.frameCount = 0;
             Time.deltaTime = 0;
             Time.time = 0;
             SceneName = "";

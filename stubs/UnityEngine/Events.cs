@@ -1,24 +1,14 @@
-// Stands in for UnityEngine.Events: UnityEvent and UnityEvent<T0> with runtime listeners.
+// Stands in for UnityEngine.Events: UnityEvent (no member is called) and UnityEvent<T0> with runtime listeners.
 using System;
 using System.Collections.Generic;
 
 namespace UnityEngine.Events
 {
-    public delegate void UnityAction();
-
     public delegate void UnityAction<T0>(T0 arg0);
 
     [Serializable]
     public class UnityEvent
     {
-        [NonSerialized]
-        private List<UnityAction> _listeners = new List<UnityAction>();
-
-        public void AddListener(UnityAction call) => _listeners.Add(call);
-
-        public void RemoveListener(UnityAction call) => _listeners.Remove(call);
-
-        public void Invoke() => Array.ForEach(_listeners.ToArray(), l => l());
     }
 
     [Serializable]

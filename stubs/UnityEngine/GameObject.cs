@@ -78,12 +78,9 @@ namespace UnityEngine
             }
             foreach (RequireComponent r in type.GetCustomAttributes(typeof(RequireComponent), true))
             {
-                foreach (var req in new[] { r.m_Type0, r.m_Type1, r.m_Type2 })
+                if (GetComponent(r.m_Type0) == null)
                 {
-                    if (req != null && GetComponent(req) == null)
-                    {
-                        AddComponent(req);
-                    }
+                    AddComponent(r.m_Type0);
                 }
             }
             var c = AddComponentRaw(type);

@@ -5,10 +5,9 @@ namespace UnityEngine
 {
     public static class Gizmos
     {
-        /// <summary>The stand-in's own: one drawn shape.</summary>
+        /// <summary>The stand-in's own: one DrawWireCube call.</summary>
         public struct Call
         {
-            public string Shape;
             public Vector3 Center;
             public Vector3 Size;
             public Color Color;
@@ -28,11 +27,7 @@ namespace UnityEngine
 
         public static Color color { get; set; } = Color.white;
 
-        public static void DrawWireCube(Vector3 center, Vector3 size) => Add("WireCube", center, size);
-
-        private static void Add(string shape, Vector3 center, Vector3 size)
-        {
-            Calls.Add(new Call { Shape = shape, Center = center, Size = size, Color = color });
-        }
+        public static void DrawWireCube(Vector3 center, Vector3 size) =>
+            Calls.Add(new Call { Center = center, Size = size, Color = color });
     }
 }

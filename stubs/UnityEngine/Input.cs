@@ -30,9 +30,6 @@ namespace UnityEngine
         }
 
         public static Touch[] touches => _touches.ToArray();
-        public static int touchCount => _touches.Length;
-
-        public static Touch GetTouch(int index) => _touches[index];
 
         /// <summary>The stand-in's own: the touches of the current frame, kept until set again.</summary>
         public static void SetTouches(params Touch[] touches)

@@ -21,7 +21,6 @@ namespace UnityEngine.Networking
         public byte[] Bytes;
         public string Error;
         public long ResponseCode;
-        public bool NetworkError;
 
         public WebCall(string url, string method, byte[] body, Dictionary<string, string> headers = null)
         {
@@ -36,7 +35,6 @@ namespace UnityEngine.Networking
                 else
                 {
                     Error = "Cannot connect to destination host";
-                    NetworkError = true;
                 }
                 _task = Task.CompletedTask;
                 return;
@@ -88,7 +86,6 @@ namespace UnityEngine.Networking
             catch (Exception e) when (e is HttpRequestException || e is TaskCanceledException || e is UriFormatException)
             {
                 Error = e is TaskCanceledException ? "Request timeout" : "Cannot connect to destination host";
-                NetworkError = true;
             }
         }
     }
@@ -96,8 +93,6 @@ namespace UnityEngine.Networking
     public class DownloadHandler
     {
         internal byte[] _data;
-
-        public byte[] data => _data;
 
         public string text => _data == null ? null : Encoding.UTF8.GetString(_data);
     }
@@ -109,8 +104,6 @@ namespace UnityEngine.Networking
     public class UploadHandler
     {
         internal byte[] _data;
-
-        public byte[] data => _data;
     }
 
     public class UploadHandlerRaw : UploadHandler
@@ -129,8 +122,6 @@ namespace UnityEngine.Networking
         }
 
         public UnityWebRequest webRequest { get; }
-
-        public bool isDone => webRequest.isDone;
 
         public object Current => null;
 
@@ -161,8 +152,6 @@ namespace UnityEngine.Networking
             this.downloadHandler = downloadHandler;
             this.uploadHandler = uploadHandler;
         }
-
-        public static UnityWebRequest Get(string url) => new UnityWebRequest(url, "GET");
 
         private readonly Dictionary<string, string> _headers = new Dictionary<string, string>();
 
@@ -195,10 +184,6 @@ namespace UnityEngine.Networking
                 return _call?.Error;
             }
         }
-
-        public bool isNetworkError => isDone && _call.NetworkError;
-
-        public bool isHttpError => isDone && !_call.NetworkError && _call.ResponseCode >= 400;
 
         public long responseCode => isDone ? _call.ResponseCode : 0;
 
@@ -251,11 +236,8 @@ namespace UnityEngine
         /// <summary>Starts the request at once (GET).</summary>
         public WWW(string url)
         {
-            this.url = url;
             _call = new WebCall(url, "GET", null);
         }
-
-        public string url { get; }
 
         public bool isDone => _call.IsDone;
 

@@ -1,5 +1,4 @@
 // Stands in for UnityEngine.Object: destroyed-equals-null, Destroy, Instantiate, FindObject(s)OfType.
-using System;
 using System.Collections.Generic;
 using System.Linq;
 

@@ -1,4 +1,4 @@
-// Stand-in for UnityEngine.Physics, LayerMask, Rigidbody, Collider, BoxCollider and Collider2D:
+// Stand-in for UnityEngine.Physics, Rigidbody, Collider, BoxCollider and Collider2D:
 // no simulation, only queries against enabled BoxColliders on active objects, as world-space boxes.
 using System;
 using System.Collections.Generic;
@@ -61,54 +61,6 @@ namespace UnityEngine
             Object.FindObjectsOfType<BoxCollider>().Where(c => c.enabled);
     }
 
-    public struct LayerMask
-    {
-        private static readonly string[] _names = new string[32];
-
-        static LayerMask()
-        {
-            ResetNames();
-            Engine.Resetting += ResetNames;
-        }
-
-        private static void ResetNames()
-        {
-            Array.Clear(_names, 0, 32);
-            _names[0] = "Default";
-            _names[1] = "TransparentFX";
-            _names[2] = "Ignore Raycast";
-            _names[4] = "Water";
-            _names[5] = "UI";
-        }
-
-        public int value { get; set; }
-
-        public static implicit operator int(LayerMask mask) => mask.value;
-        public static implicit operator LayerMask(int value) => new LayerMask { value = value };
-
-        /// <summary>The stand-in's own: names a layer, as the project's Tags and Layers settings do.</summary>
-        public static void SetLayerName(int layer, string name)
-        {
-            _names[layer] = name;
-        }
-
-        public static int NameToLayer(string layerName) => Array.IndexOf(_names, layerName);
-
-        public static string LayerToName(int layer) => layer >= 0 && layer < 32 ? _names[layer] ?? "" : "";
-
-        public static int GetMask(params string[] layerNames)
-        {
-            int mask = 0;
-            foreach (string n in layerNames)
-            {
-                int layer = NameToLayer(n);
-                if (layer != -1)
-                    mask |= 1 << layer;
-            }
-            return mask;
-        }
-    }
-
     public class Rigidbody : Component
     {
         public bool isKinematic { get; set; }
@@ -154,7 +106,6 @@ namespace UnityEngine
     public class Collider : Component
     {
         public bool enabled { get; set; } = true;
-        public bool isTrigger { get; set; }
 
         public virtual Bounds bounds => new Bounds(transform.position, Vector3.zero);
 
@@ -240,12 +191,9 @@ namespace UnityEngine
             }
             if (axis < 0 || tEnter > tExit || tEnter < 0 || tEnter > maxDistance)
                 return false;
-            Vector3 n = Vector3.zero;
-            n[axis] = d[axis] > 0 ? -1 : 1;
             hitInfo = new RaycastHit
             {
                 point = ray.origin + ray.direction * tEnter,
-                normal = b.Rotation * n,
                 distance = tEnter,
                 collider = this
             };
@@ -254,7 +202,7 @@ namespace UnityEngine
 
         /// <summary>
         /// Separating-axis sweep of box a along the unit direction dir against box b: the distance of
-        /// first contact, the contact normal (pointing back at a) and the point of b nearest to a then.
+        /// first contact and the point of b nearest to a then.
         /// </summary>
         internal static bool Sweep(Box a, Vector3 dir, Box b, float maxDistance, out RaycastHit hit)
         {
@@ -275,7 +223,6 @@ namespace UnityEngine
                 }
             }
             float tEnter = float.NegativeInfinity, tExit = float.PositiveInfinity;
-            Vector3 normal = Vector3.zero;
             foreach (Vector3 l in axes)
             {
                 float s = Vector3.Dot(a.Center - b.Center, l);
@@ -292,10 +239,7 @@ namespace UnityEngine
                 if (t1 > t2)
                     (t1, t2) = (t2, t1);
                 if (t1 > tEnter)
-                {
                     tEnter = t1;
-                    normal = v > 0 ? -l : l;
-                }
                 tExit = Math.Min(tExit, t2);
             }
             if (tEnter > tExit || tEnter < 0 || tEnter > maxDistance)
@@ -305,7 +249,6 @@ namespace UnityEngine
             for (int i = 0; i < 3; i++)
                 p[i] = Mathf.Clamp(p[i], -b.Half[i], b.Half[i]);
             hit.point = b.Center + b.Rotation * p;
-            hit.normal = normal;
             hit.distance = tEnter;
             return true;
         }

@@ -9,23 +9,17 @@ namespace UnityEngine
 {
     public enum DeviceType
     {
-        Unknown,
-        Handheld,
-        Console,
-        Desktop
+        Desktop = 3
     }
 
     public enum NPOTSupport
     {
-        None,
-        Restricted,
-        Full
+        Full = 2
     }
 
     public static class SystemInfo
     {
         private static string _deviceModel;
-        private static bool _supportsRenderTextures;
         private static bool _supportsImageEffects;
 
         static SystemInfo()
@@ -37,7 +31,6 @@ namespace UnityEngine
         private static void Defaults()
         {
             _deviceModel = "PC";
-            _supportsRenderTextures = true;
             _supportsImageEffects = true;
         }
 
@@ -65,19 +58,17 @@ namespace UnityEngine
         public static bool supportsImageEffects => _supportsImageEffects;
         public static bool supportsInstancing => false;
         public static bool supportsLocationService => false;
-        public static bool supportsRenderTextures => _supportsRenderTextures;
+        public static bool supportsRenderTextures => true;
         public static bool supportsShadows => true;
         public static bool supportsStencil => true;
         public static bool supportsVertexPrograms => true;
         public static bool supportsVibration => false;
 
-        /// <summary>Every format while render textures are supported.</summary>
-        public static bool SupportsRenderTextureFormat(RenderTextureFormat format) => _supportsRenderTextures;
+        /// <summary>Every format.</summary>
+        public static bool SupportsRenderTextureFormat(RenderTextureFormat format) => true;
 
         // The stand-in's own setters.
         public static void SetDeviceModel(string model) => _deviceModel = model;
-
-        public static void SetSupportsRenderTextures(bool value) => _supportsRenderTextures = value;
 
         public static void SetSupportsImageEffects(bool value) => _supportsImageEffects = value;
     }
@@ -130,10 +121,7 @@ namespace UnityEngine
 
     public enum FullScreenMovieControlMode
     {
-        Full,
-        Minimal,
-        CancelOnInput,
-        Hidden
+        Hidden = 3
     }
 
     /// <summary>Plays nothing; the last movie call is kept for the host to read.</summary>
@@ -145,14 +133,10 @@ namespace UnityEngine
         }
 
         public static string LastMoviePath { get; private set; }
-        public static Color LastMovieColor { get; private set; }
-        public static FullScreenMovieControlMode LastMovieMode { get; private set; }
 
         public static bool PlayFullScreenMovie(string path, Color bgColor, FullScreenMovieControlMode controlMode)
         {
             LastMoviePath = path;
-            LastMovieColor = bgColor;
-            LastMovieMode = controlMode;
             return true;
         }
     }

@@ -50,13 +50,9 @@ namespace UnityEngine
 
         public static int GetInt(string key, int defaultValue = 0) => Get(key, defaultValue);
 
-        public static float GetFloat(string key, float defaultValue = 0f) => Get(key, defaultValue);
-
         public static string GetString(string key, string defaultValue = "") => Get(key, defaultValue);
 
         public static void SetInt(string key, int value) => Values[key] = value;
-
-        public static void SetFloat(string key, float value) => Values[key] = value;
 
         public static void SetString(string key, string value) => Values[key] = value;
 

@@ -1,4 +1,4 @@
-// Stands in for UnityEngine's rendering types: Renderer, MeshRenderer, MeshFilter, Mesh, Canvas, Material,
+// Stands in for UnityEngine's rendering types: Renderer, MeshRenderer, MeshFilter, Canvas, Material,
 // Shader, Texture, Texture2D (PNG/JPG decoding through StbImageSharp), TextureFormat, Sprite and
 // RenderTextureFormat. Nothing is drawn; every value set is kept so it can be read back.
 using System;
@@ -9,38 +9,15 @@ namespace UnityEngine
 {
     public class Renderer : Component
     {
-        private Material _sharedMaterial;
         private Material _material;
 
         public bool enabled { get; set; } = true;
 
-        /// <summary>Like Unity, the first read gives this renderer its own copy of the shared material.</summary>
+        /// <summary>The first read gives this renderer a material of its own.</summary>
         public Material material
         {
-            get
-            {
-                if (_material == null)
-                {
-                    _material = _sharedMaterial != null ? new Material(_sharedMaterial) : new Material((Shader)null);
-                    _sharedMaterial = _material;
-                }
-                return _material;
-            }
-            set
-            {
-                _material = value;
-                _sharedMaterial = value;
-            }
-        }
-
-        public Material sharedMaterial
-        {
-            get { return _sharedMaterial; }
-            set
-            {
-                _sharedMaterial = value;
-                _material = null;
-            }
+            get { return _material ?? (_material = new Material((Shader)null)); }
+            set { _material = value; }
         }
     }
 
@@ -50,27 +27,10 @@ namespace UnityEngine
 
     public class MeshFilter : Component
     {
-        public Mesh mesh { get; set; }
-
-        public Mesh sharedMesh
-        {
-            get { return mesh; }
-            set { mesh = value; }
-        }
-    }
-
-    public class Mesh : Object
-    {
-        public Vector3[] vertices { get; set; } = new Vector3[0];
-
-        public Bounds bounds { get; set; }
     }
 
     public class Canvas : Behaviour
     {
-        public int sortingOrder { get; set; }
-
-        public bool overrideSorting { get; set; }
     }
 
     public class Shader : Object
@@ -92,14 +52,6 @@ namespace UnityEngine
         {
             this.shader = shader;
             name = shader != null ? shader.name : "Default-Material";
-        }
-
-        public Material(Material source)
-        {
-            shader = source.shader;
-            name = source.name;
-            renderQueue = source.renderQueue;
-            _values = new Dictionary<string, object>(source._values);
         }
 
         public Shader shader { get; set; }
@@ -125,12 +77,6 @@ namespace UnityEngine
             set { SetTextureScale(MainTex, value); }
         }
 
-        public Color color
-        {
-            get { return GetColor("_Color"); }
-            set { SetColor("_Color", value); }
-        }
-
         private T Get<T>(string key, T fallback) => _values.TryGetValue(key, out var v) && v is T t ? t : fallback;
 
         public void SetTexture(string name, Texture value) => _values[name] = value;
@@ -148,33 +94,19 @@ namespace UnityEngine
         public void SetFloat(string name, float value) => _values[name] = value;
 
         public float GetFloat(string name) => Get(name, 0f);
-
-        public void SetColor(string name, Color value) => _values[name] = value;
-
-        public Color GetColor(string name) => Get(name, Color.white);
-
-        public void SetVector(string name, Vector4 value) => _values[name] = value;
-
-        public Vector4 GetVector(string name) => Get(name, new Vector4(0, 0, 0, 0));
     }
 
     public class Texture : Object
     {
         public virtual int width { get; set; }
-
-        public virtual int height { get; set; }
     }
 
     public enum TextureFormat
     {
         Alpha8 = 1,
-        ARGB4444 = 2,
         RGB24 = 3,
         RGBA32 = 4,
-        ARGB32 = 5,
-        RGB565 = 7,
-        DXT1 = 10,
-        DXT5 = 12
+        ARGB32 = 5
     }
 
     public class Texture2D : Texture
@@ -201,7 +133,6 @@ namespace UnityEngine
         private void Resize(int w, int h)
         {
             base.width = w;
-            base.height = h;
             _pixels = new Color32[w * h];
         }
 
@@ -258,10 +189,6 @@ namespace UnityEngine
             _pixels = (Color32[])colors.Clone();
         }
 
-        public Color GetPixel(int x, int y) => _pixels[y * width + x];
-
-        public void SetPixel(int x, int y, Color color) => _pixels[y * width + x] = color;
-
         /// <summary>Nothing to upload; kept for the callers.</summary>
         public void Apply()
         {
@@ -270,16 +197,7 @@ namespace UnityEngine
 
     public class Sprite : Object
     {
-        public Texture2D texture { get; private set; }
-
-        public Rect rect { get; private set; }
-
-        public Vector2 pivot { get; private set; }
-
-        public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot)
-        {
-            return new Sprite { texture = texture, rect = rect, pivot = pivot };
-        }
+        public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot) => new Sprite();
     }
 
     public enum RenderTextureFormat

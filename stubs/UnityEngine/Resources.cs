@@ -24,10 +24,6 @@ namespace UnityEngine
     {
         private readonly byte[] _bytes;
 
-        public TextAsset(string text) : this(Encoding.UTF8.GetBytes(text))
-        {
-        }
-
         internal TextAsset(byte[] bytes)
         {
             _bytes = bytes;
@@ -35,16 +31,12 @@ namespace UnityEngine
 
         public string text => Encoding.UTF8.GetString(_bytes).TrimStart('\uFEFF');
 
-        public byte[] bytes => _bytes;
-
         public override string ToString() => text;
     }
 
     public static class Resources
     {
         internal static readonly Dictionary<(string, Type), Object> Cache = new Dictionary<(string, Type), Object>();
-
-        public static Object Load(string path) => Load(path, typeof(Object));
 
         public static T Load<T>(string path) where T : Object => (T)Load(path, typeof(T));
 

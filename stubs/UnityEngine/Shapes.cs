@@ -42,19 +42,12 @@ namespace UnityEngine
             _extents = size * 0.5f;
         }
 
-        public Vector3 center
-        {
-            get { return _center; }
-            set { _center = value; }
-        }
-
         public Vector3 size
         {
             get { return _extents * 2; }
             set { _extents = value * 0.5f; }
         }
 
-        public Vector3 extents => _extents;
         public Vector3 min => _center - _extents;
         public Vector3 max => _center + _extents;
 
@@ -62,12 +55,6 @@ namespace UnityEngine
         {
             _extents = (max - min) * 0.5f;
             _center = min + _extents;
-        }
-
-        public bool Contains(Vector3 p)
-        {
-            Vector3 lo = min, hi = max;
-            return p.x >= lo.x && p.x <= hi.x && p.y >= lo.y && p.y <= hi.y && p.z >= lo.z && p.z <= hi.z;
         }
 
         public bool Intersects(Bounds b)
@@ -79,12 +66,6 @@ namespace UnityEngine
         public void Encapsulate(Vector3 point)
         {
             SetMinMax(Vector3.Min(min, point), Vector3.Max(max, point));
-        }
-
-        public void Encapsulate(Bounds b)
-        {
-            Encapsulate(b.min);
-            Encapsulate(b.max);
         }
 
         public override string ToString() => $"Center: {_center}, Extents: {_extents}";
@@ -113,8 +94,6 @@ namespace UnityEngine
             set { _direction = value.normalized; }
         }
 
-        public Vector3 GetPoint(float distance) => _origin + _direction * distance;
-
         public override string ToString() => $"Origin: {_origin}, Dir: {_direction}";
     }
 
@@ -122,10 +101,8 @@ namespace UnityEngine
     public struct RaycastHit
     {
         public Vector3 point { get; set; }
-        public Vector3 normal { get; set; }
         public float distance { get; set; }
         public Collider collider { get; internal set; }
         public Transform transform => collider == null ? null : collider.transform;
-        public Rigidbody rigidbody => collider == null ? null : collider.attachedRigidbody;
     }
 }

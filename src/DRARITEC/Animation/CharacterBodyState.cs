@@ -5,10 +5,7 @@ namespace DRARITEC.Animation
     /// </summary>
     public enum CharacterBodyState
     {
-        Stand,
         Sit,
-        Lie,
-        Wave,
-        Dance
+        Wave
     }
 }

@@ -9,8 +9,6 @@ namespace DRARITEC.Audio
         Interaction,
         CraftCloth,
         Switch,
-        Open,
-        Close,
         Engine
     }
 }

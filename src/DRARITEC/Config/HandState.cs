@@ -5,7 +5,6 @@ namespace DRARITEC.Config
     /// </summary>
     public enum HandState
     {
-        OneHand,
-        TwoHands
+        OneHand
     }
 }

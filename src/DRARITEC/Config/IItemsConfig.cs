@@ -6,7 +6,5 @@ namespace DRARITEC.Config
     public interface IItemsConfig
     {
         ItemInfo GetItemInfo(string itemId);
-
-        bool IsItemUsingAsSubject(string itemId);
     }
 }

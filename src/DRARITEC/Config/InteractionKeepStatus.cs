@@ -6,8 +6,6 @@ namespace DRARITEC.Config
     public enum InteractionKeepStatus
     {
         DestroyBoth,
-        KeepFirst,
-        KeepSecond,
         KeepBoth
     }
 }

@@ -6,7 +6,6 @@ namespace DRARITEC.Config
     public enum InteractionType
     {
         None,
-        Create,
-        ChangeState
+        Create
     }
 }

@@ -8,11 +8,9 @@ namespace DRARITEC.Config
     [Flags]
     public enum ItemType
     {
-        None = 0,
         Character = 1,
         Cloth = 2,
         Prop = 4,
-        Food = 8,
         Instrument = 16
     }
 }

@@ -6,7 +6,6 @@ namespace DRARITEC.Config
     public enum RotateState
     {
         None,
-        Left,
-        Right
+        Left
     }
 }

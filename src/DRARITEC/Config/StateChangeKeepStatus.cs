@@ -5,8 +5,6 @@ namespace DRARITEC.Config
     /// </summary>
     public enum StateChangeKeepStatus
     {
-        KeepBoth,
-        DestroyFirst,
-        DestroySecond
+        KeepBoth
     }
 }

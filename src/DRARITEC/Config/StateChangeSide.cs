@@ -5,8 +5,6 @@ namespace DRARITEC.Config
     /// </summary>
     public enum StateChangeSide
     {
-        First,
-        Second,
-        Both
+        First
     }
 }

@@ -8,16 +8,11 @@ namespace DRARITEC.IAP
     /// </summary>
     public interface IIAPManager
     {
-        event Action InitSucceeded;
         event Action InitFailed;
         event Action<IProduct> PurchaseSucceeded;
         event Action<IProduct> PurchaseFailed;
         event Action<IProduct> PurchaseCanceled;
         event Action RestoreSucceeded;
-        event Action RestoreFailed;
-
-        bool Inited { get; }
-        bool PurchaseInProgress { get; }
 
         /// <summary>
         /// Makes the products and starts the store.

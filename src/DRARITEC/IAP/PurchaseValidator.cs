@@ -10,7 +10,7 @@ namespace DRARITEC.IAP
 {
     /// <summary>
     /// Asks the receipt validation server (its address is in Resources/Config/Server) whether a
-    /// purchase is real. Any answer other than a valid one counts as not valid.
+    /// purchase is real. An error answer, or one whose "valid" isn't true, counts as not valid.
     /// </summary>
     internal class PurchaseValidator
     {

@@ -6,8 +6,6 @@ namespace DRARITEC.Spawn
     public enum SpawnReason
     {
         Start,
-        Generator,
-        Interaction,
-        Craft
+        Generator
     }
 }

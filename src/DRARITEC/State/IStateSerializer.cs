@@ -1,6 +1,3 @@
-using System;
-using System.Collections.Generic;
-
 namespace DRARITEC.State
 {
     /// <summary>
@@ -8,18 +5,5 @@ namespace DRARITEC.State
     /// </summary>
     public interface IStateSerializer
     {
-        event Action Saving;
-
-        bool IsClear { get; }
-
-        bool IsSceneClear(string sceneName);
-
-        void Init(List<string> allScenes);
-
-        void Save(string currentScene);
-
-        void Load(string currentScene);
-
-        void Reset();
     }
 }

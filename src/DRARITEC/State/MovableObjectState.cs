@@ -3,7 +3,7 @@ using System.Collections.Generic;
 namespace DRARITEC.State
 {
     /// <summary>
-    /// What restores one movable object: its id, where it is, the slot holding it and the ids and
+    /// What restores one movable object: its id, the slot holding it and the ids and
     /// states of its serializable parts in IterateStateSerializable order.
     /// </summary>
     public class MovableObjectState
@@ -11,8 +11,6 @@ namespace DRARITEC.State
         public string Name;
         public string Guid;
         public bool Extra;
-        public SerializedVector3 Position;
-        public SerializedVector3 Rotation;
         public string SlotGuid;
         public List<PartState> Parts = new List<PartState>();
     }

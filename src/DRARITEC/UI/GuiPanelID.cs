@@ -2,6 +2,5 @@ namespace DRARITEC.UI
 {
 	public enum GuiPanelID
 	{
-		None
 	}
 }

@@ -23,7 +23,7 @@ namespace DRARITEC.UI
         private PanelScroll _panel;
 
         /// <summary>
-        /// Raised when the icon is swiped, which scrolls its panel.
+        /// Meant for the icon's swipe; ClothPanel listens to it.
         /// </summary>
         public event Action OnScrollIcon;
 
@@ -60,18 +60,6 @@ namespace DRARITEC.UI
         {
             gameObject.SetActive(true);
             _panel.StartCoroutine(_panel.ScrollTo(this));
-        }
-
-        /// <summary>
-        /// The icon's swipe: scrolls the panel by the swipe's horizontal distance.
-        /// </summary>
-        public void Scroll(float deltaX)
-        {
-            _panel.ScrollBy(deltaX);
-            if (OnScrollIcon != null)
-            {
-                OnScrollIcon();
-            }
         }
     }
 }

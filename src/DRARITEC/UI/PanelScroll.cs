@@ -114,22 +114,6 @@ namespace DRARITEC.UI
         }
 
         /// <summary>
-        /// The panel's arrow buttons: scroll by one icon.
-        /// </summary>
-        public void ScrollTap(bool toRight)
-        {
-            RecursiveScrollTap(this, this, toRight);
-        }
-
-        /// <summary>
-        /// Moves the icons by a swipe's horizontal distance.
-        /// </summary>
-        public void ScrollBy(float deltaX)
-        {
-            _content.position += new Vector3(deltaX, 0f, 0f);
-        }
-
-        /// <summary>
         /// Shows the panel's icons; the object is the one dropped on the panel.
         /// </summary>
         public void OpenPanel(MovableObject movableObject)

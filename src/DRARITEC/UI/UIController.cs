@@ -23,18 +23,11 @@ namespace DRARITEC.UI
         public bool GameIsLoad { get; set; }
 
         /// <summary>
-        /// Opens a new copy of the window prefab with this name; null when there is none.
+        /// Opens a new copy of the window prefab with this name.
         /// </summary>
         public Window OpenWindow(string name)
         {
-            Window prefab = _windowPrefabs.FirstOrDefault(w => w != null && w.name == name);
-            if (prefab == null)
-            {
-                Debug.LogError("[UI] Window not found: " + name);
-                return null;
-            }
-
-            Window window = Instantiate(prefab, transform);
+            Window window = Instantiate(_windowPrefabs.First(w => w.name == name), transform);
             window.name = name;
             window.transform.SetAsLastSibling();
             window.gameObject.SetActive(true);

@@ -1,22 +1,11 @@
-using System;
 using UnityEngine;
-using UnityEngine.EventSystems;
 
 namespace DRARITEC.UILibrary
 {
     /// <summary>
-    /// Reports taps on a UI shape.
+    /// A tappable UI shape (the buy window keeps its current one).
     /// </summary>
-    public class ButtonListener : MonoBehaviour, IPointerClickHandler
+    public class ButtonListener : MonoBehaviour
     {
-        public event Action Clicked;
-
-        public void OnPointerClick(PointerEventData eventData)
-        {
-            if (Clicked != null)
-            {
-                Clicked();
-            }
-        }
     }
 }

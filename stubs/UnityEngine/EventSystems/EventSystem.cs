@@ -34,15 +34,11 @@ namespace UnityEngine.EventSystems
 
         public int pointerId { get; set; }
         public Vector2 position { get; set; }
-        public Vector2 delta { get; set; }
-        public Vector2 pressPosition { get; set; }
     }
 
     public struct RaycastResult
     {
         public GameObject gameObject { get; set; }
-        public float distance;
-        public Vector3 worldPosition;
     }
 
     public class EventSystem : UIBehaviour
@@ -91,8 +87,6 @@ namespace UnityEngine.EventSystems
                 raycastResults.Add(new RaycastResult
                 {
                     gameObject = hits[i].collider.gameObject,
-                    distance = hits[i].distance,
-                    worldPosition = hits[i].point,
                 });
             }
         }
@@ -105,7 +99,7 @@ namespace UnityEngine.EventSystems
         {
             if (!isActiveAndEnabled)
                 return false;
-            var data = new PointerEventData(this) { position = screenPos, pressPosition = screenPos };
+            var data = new PointerEventData(this) { position = screenPos };
             var results = new List<RaycastResult>();
             RaycastAll(data, results);
             if (results.Count == 0)
@@ -151,12 +145,6 @@ namespace UnityEngine.EventSystems
                 {
                     data = data ?? new PointerEventData(eventSystem) { pointerId = touch.fingerId };
                     _pointerData[touch.fingerId] = data;
-                    data.delta = Vector2.zero;
-                    data.pressPosition = touch.position;
-                }
-                else
-                {
-                    data.delta = touch.position - data.position;
                 }
                 data.position = touch.position;
             }

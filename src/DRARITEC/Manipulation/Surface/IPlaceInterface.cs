@@ -4,11 +4,10 @@ using DRARITEC.Manipulation.Controllers;
 namespace DRARITEC.Manipulation.Surface
 {
     /// <summary>
-    /// A surface that tells when an object is placed on it and when it leaves.
+    /// A surface that tells when an object is placed on it.
     /// </summary>
     public interface IPlaceInterface
     {
         event Action<MovableObject> OnPlaceEvent;
-        event Action<MovableObject> OnReleaseEvent;
     }
 }

@@ -7,11 +7,8 @@ namespace DRARITEC.Unity.ObjectPool
 	/// </summary>
 	public class PoolBehaviour : MonoBehaviour
 	{
-		protected PoolObject PoolObject { get; private set; }
-
 		public virtual void Initialize(PoolObject poolObject)
 		{
-			PoolObject = poolObject;
 		}
 
 		public virtual void Activate()
