@@ -85,7 +85,8 @@ namespace Tests
 
             var video = ShowBanner();
             Assert.EndsWith("setar.mp4", Handheld.LastMoviePath);
-            Assert.Equal(8, ((Texture2D)video.GetComponentInChildren<RawImage>().texture).width);
+            // The shipped picture's 8 x 4 pixels; a failed load gives an 8 x 8 blank.
+            Assert.Equal(32, ((Texture2D)video.GetComponentInChildren<RawImage>().texture).GetPixels32().Length);
             CloseBanner(video);
             Assert.Null(_scene.UIController.GetComponentInChildren<BannerView>());
 

@@ -35,6 +35,18 @@ namespace Tests
         }
 
         [Fact]
+        public void AnObjectInItsSlotAtTheStart_SatisfiesItsHint_SoTheOtherDoesNotShow()
+        {
+            var scene = RoomScene(out _, out var head, out _, out var hints, out _, s =>
+                s.Props.transform.Find("PROP_Ball").SetParent(s.Characters.transform.Find("CHA_Bear/RightHand"), false));
+
+            Drop(scene, "CLO_Hat", head);
+
+            Assert.True(hints.GameplayHintDatas.Single(h => h.Id == "GH_BallInHand").IsSatisfied);
+            Assert.False(Assert.Single(hints.GameplayHintInstances).IsVisible);
+        }
+
+        [Fact]
         public void RandomHints_ComeOnTheCycle_ToTheOtherHeroEachTime_WithAPayHintInTurn()
         {
             RoomScene(out var bear, out _, out _, out var hints, out var bunny, s =>
@@ -57,6 +69,39 @@ namespace Tests
             Assert.Equal(new[] {false, true, false}, shown.Select(s => s.hint.Data.PayHint));
             Assert.Equal(new HashSet<CharacterMovableObject> {bear, bunny}, shown.Take(2).Select(s => s.owner).ToHashSet());
             Assert.Same(shown[0].owner, shown[2].owner);
+        }
+
+        /// <summary>
+        /// LOC_Garden has one random hint: each cycle draws it again, for the other hero.
+        /// </summary>
+        [Fact]
+        public void ASingleRandomHint_IsDrawnAgainOnTheNextCycle()
+        {
+            var scene = TestScene.Create("LOC_Garden");
+            PlayerPrefs.SetString("State_Panel", "{\"Format\":27,\"GroupStates\":[],\"Characters\":{\"CHA_Bear\":\"LOC_Garden\",\"CHA_Bunny\":\"LOC_Garden\"}}");
+            StandInStore.Owned["com.fenbemex.bears3.team"] = "test's receipt";
+            PlayerPrefs.SetInt("IAP_com.fenbemex.bears3.team", 1);
+            scene.AddMovable<MovableObject>(scene.Props, "PROP_Stone", new Vector3(-2f, 0f, 2f), "guid-stone");
+            scene.Start();
+            var hints = scene.HintManager;
+            var owners = new List<CharacterMovableObject>();
+            // Frames stepped on their own thread: a draw that never ends must not stop the test run.
+            var stepping = System.Threading.Tasks.Task.Run(() =>
+            {
+                for (var i = 0; i < 300 && owners.Count < 2; i++)
+                {
+                    TestScene.Step(1);
+                    var hint = hints.LastHintInstance;
+                    if (hint != null && hint.IsVisible && (owners.Count == 0 || owners[0] != hint.Owner))
+                    {
+                        owners.Add(hint.Owner);
+                    }
+                }
+            });
+
+            Assert.True(stepping.Wait(System.TimeSpan.FromSeconds(20)));
+            Assert.Equal("HINT_TapStone", Assert.Single(hints.RandomHintsInstances).GetId());
+            Assert.Equal(2, owners.Count);
         }
 
         [Fact]

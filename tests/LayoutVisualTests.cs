@@ -104,8 +104,7 @@ namespace Tests
             trigger.gameObject.SendMessage("OnTriggerEnter2D", cloth);
             trigger.gameObject.SendMessage("OnTriggerExit2D", cloth);
 
-            // Exit names no object.
-            Assert.Equal(new[] { cloth.gameObject, null }, seen);
+            Assert.Equal(new[] { cloth.gameObject, cloth.gameObject }, seen);
         }
 
         [Fact]

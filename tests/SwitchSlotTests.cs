@@ -129,6 +129,25 @@ namespace Tests
         }
 
         /// <summary>
+        /// A tap on the door opens it, the next closes it: both its events and Closed tell the same.
+        /// </summary>
+        [Fact]
+        public void TapsOpenAndCloseTheDoor_EveryReportAgrees()
+        {
+            var door = Static<AnimationOpenCloseSwitch>(_scene.Static, "Door", new Vector3(-3f, 0.4f, 0f), "guid-door");
+            door.gameObject.AddComponent<SwitchOnTap>();
+            var reports = new List<string>();
+            door.OnSwitch += closed => reports.Add("OnSwitch " + closed);
+            door.SwitchCallback += closed => reports.Add("SwitchCallback " + closed + " Closed " + door.Closed);
+            _scene.Start();
+
+            Tap(door);
+            Tap(door);
+
+            Assert.Equal(new[] { "OnSwitch False", "SwitchCallback False Closed False", "OnSwitch True", "SwitchCallback True Closed True" }, reports);
+        }
+
+        /// <summary>
         /// A tap on the socket lights it and the bulb in it; a lit bulb taken out turns both off, an
         /// unlit one leaves them as they are.
         /// </summary>

@@ -157,9 +157,7 @@ namespace DRARITEC.Hint
                 gamePlayHint.SatisfactionHint = GameplayHintDatas.FirstOrDefault(h => h.Id == gamePlayHint.SatisfactionHintId);
                 if (gamePlayHint.SatisfactionHint != null)
                 {
-                    // This matches on UniqueId.Name, whereas the event table above matches SlotId
-                    // against Guid.
-                    var slotWithMovableObject = Slots.Where(s => s.UniqueId.Name == gamePlayHint.SlotId).ToArray();
+                    var slotWithMovableObject = Slots.Where(s => s.UniqueId.Guid == gamePlayHint.SlotId).ToArray();
                     gamePlayHint.IsSatisfied = slotWithMovableObject.Any(s => s.AttachedMovableObject != null);
                 }
             }
@@ -298,12 +296,12 @@ namespace DRARITEC.Hint
                     }
                     else
                     {
-                        // Draws again until the pick differs from the last shown hint; with only
-                        // one random hint instance this loop never exits.
+                        // Draws again until the pick differs from the last shown hint, unless the
+                        // pick's list (pay or not) holds no other hint.
                         do
                         {
                             randomHintInstanse = RandomHint();
-                        } while (_lastHintInstance == randomHintInstanse);
+                        } while (_lastHintInstance == randomHintInstanse && RandomHintsInstances.Count(h => h.Data.PayHint == randomHintInstanse.Data.PayHint) > 1);
                     }
 
                     // An owner that is no longer an eligible hero is cleared, so a despawned

@@ -31,9 +31,7 @@ namespace DRARITEC.UI
 
         private void OnTriggerExit2D(Collider2D collision)
         {
-            // Exit always passes null instead of the collider that left, so listeners cannot tell
-            // which object left.
-            CollisionExit?.Invoke(null);
+            CollisionExit?.Invoke(collision.gameObject);
         }
         #endregion
     }

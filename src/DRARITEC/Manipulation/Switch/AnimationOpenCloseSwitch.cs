@@ -15,13 +15,9 @@ namespace DRARITEC.Manipulation.Switch
         [SerializeField]
         private AnimationRotation _animation;
 
-        /// <summary>
-        /// The getter returns the inverse of _closed while the setter writes _closed directly, so
-        /// reading after setting gives the opposite.
-        /// </summary>
         public bool Closed
         {
-            get { return !_closed; }
+            get { return _closed; }
             set { _closed = value; }
         }
 
@@ -46,7 +42,6 @@ namespace DRARITEC.Manipulation.Switch
                 Close();
             }
 
-            // Passes the inverted value, so subscribers get true after closing.
             SwitchCallback?.Invoke(Closed);
         }
 
