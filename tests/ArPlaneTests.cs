@@ -25,33 +25,36 @@ namespace Tests
         private static readonly float Slant = (float) System.Math.Sqrt(1 + System.Math.Pow(0.4 * System.Math.Tan(System.Math.PI / 6), 2));
 
         [Fact]
-        public void FocusAndActivation_PutANewPlaneWhereArKitFoundTheFloor()
+        public void TheStart_FocusesAndActivatesANewPlaneWhereArKitFoundTheFloor_AgainAfterADeactivation()
         {
             var scene = TestScene.Create("LOC_ARKIT");
             IPlaneManager planes = AddPlaneManager(scene, 5);
             Anchor(Vector3.zero, 40f);
-            scene.Start();
             var selected = new List<ARPlane>();
             planes.ActivePlaneSelected += selected.Add;
+            scene.Start();
+            TestScene.Step(30);
             var camera = scene.Camera.transform;
 
             Assert.True(planes.GetFocusSquarePlace(out var pos, out var rot));
             Near(camera.position + camera.forward * 3f, pos);
             Near(Vector3.forward, rot * Vector3.forward);
 
-            planes.UpdateFocus();
             var detected = planes.DetectedPlane;
             // The floor's collider is no ARPlane: the hit tests found it, so a new plane is made.
             Assert.Null(detected.GameObject);
             Near(camera.position + camera.forward * detected.Distance, detected.Position);
-            var plane = planes.ActivatePlane();
-            Assert.Equal(new[] {plane}, selected);
+            var plane = Assert.Single(selected);
+            Assert.Same(plane, planes.ActivePlane);
             Assert.True(plane.gameObject.activeInHierarchy);
             Near(detected.Position, plane.transform.position);
 
             planes.DeactivatePlane();
             Assert.Equal(new[] {plane, null}, selected);
             Assert.Null(planes.DetectedPlane);
+            TestScene.Step(1);
+            Assert.Equal(3, selected.Count);
+            Assert.Same(planes.ActivePlane, selected[2]);
         }
 
         [Theory]
@@ -133,11 +136,10 @@ namespace Tests
         [Fact]
         public void Thought_AsksForAnotherCharacter_AndCompletesWhenItIsPlaced()
         {
-            var scene = ThoughtsScene(out var editor, out var plane, out var thoughts, out var arBear);
-            var surface = plane.GetComponent<SurfaceId>();
+            var scene = ThoughtsScene(out var planes, out var thoughts, out var arBear);
+            var plane = planes.ActivePlane;
 
-            editor.ActivatePlane();
-            surface.OnObjectPlace(arBear);
+            Drags.Drag(scene, arBear, plane.transform.position + new Vector3(1f, 0.1f, 0.5f));
             Assert.True(thoughts.transform.GetChild(0).gameObject.activeSelf);
             var sprite = thoughts.GetComponentInChildren<Image>(true).sprite;
             var desired = Object.FindObjectsOfType<CharacterMovableObject>().Single(c => c.SpriteForPanel == sprite);
@@ -147,36 +149,34 @@ namespace Tests
             top.y = arBear.Collision.GetBounds().max.y;
             Near(scene.Camera.WorldToScreenPoint(top), thoughts.transform.position);
 
-            surface.OnObjectPlace(scene.Props.transform.Find("PROP_Ball").GetComponent<MovableObject>());
-            TestScene.Step(1);
+            Drags.Drag(scene, scene.Props.transform.Find("PROP_Ball").GetComponent<MovableObject>(), plane.transform.position + new Vector3(-1f, 0.1f, 0.5f));
             Assert.True(thoughts);
-            surface.OnObjectPlace(desired);
-            TestScene.Step(1);
+            Drags.Drag(scene, desired, plane.transform.position + new Vector3(0f, 0.1f, 1.5f));
             Assert.False(thoughts);
-            AssertDone(editor, plane);
+            AssertDone(planes, plane);
         }
 
         [Fact]
         public void Thought_CompletesOnItsTimeout()
         {
-            ThoughtsScene(out var editor, out var plane, out var thoughts, out var arBear);
-            editor.ActivatePlane();
-            plane.GetComponent<SurfaceId>().OnObjectPlace(arBear);
+            var scene = ThoughtsScene(out var planes, out var thoughts, out var arBear);
+            Drags.Drag(scene, arBear, planes.ActivePlane.transform.position + new Vector3(1f, 0.1f, 0.5f));
 
-            TestScene.Step(48);
+            TestScene.Step(47);
             Assert.True(thoughts);
             TestScene.Step(3);
             Assert.False(thoughts);
-            AssertDone(editor, plane);
+            AssertDone(planes, planes.ActivePlane);
         }
 
-        // Every character (also those the load spawns from prefabs) gets its own panel sprite.
-        private static ExampleScene ThoughtsScene(out EditorPlaneManager editor, out ARPlane plane, out ShowThoughts thoughts,
-            out CharacterMovableObject arBear)
+        // An AR scene whose start has made the floor that ARKit found the active plane; every
+        // character (also those the load spawns from prefabs) gets its own panel sprite.
+        private static ExampleScene ThoughtsScene(out PlaneManager planes, out ShowThoughts thoughts, out CharacterMovableObject arBear)
         {
             var scene = TestScene.Create("LOC_ARKIT");
-            plane = AddPlane(scene);
-            editor = AddEditorPlaneManager(scene, plane);
+            scene.Static.transform.Find("Floor").gameObject.SetActive(false); // the room's floor: here ARKit's plane is the ground
+            planes = AddPlaneManager(scene, 5);
+            Anchor(Vector3.zero, 40f);
             thoughts = scene.Root("Thoughts").AddComponent<ShowThoughts>();
             var container = ExampleScene.Child(thoughts.gameObject, "Bubble");
             container.SetActive(false);
@@ -189,14 +189,17 @@ namespace Tests
             {
                 ExampleScene.Set(character, "_spriteForPanel", Sprite.Create(new Texture2D(), new Rect(0f, 0f, 2f, 2f), Vector2.zero));
             }
-            return scene.Start();
+            scene.Start();
+            TestScene.Step(1);
+            Assert.NotNull(planes.ActivePlane);
+            return scene;
         }
 
         // The bubble has left both the plane manager and the plane.
-        private static void AssertDone(EditorPlaneManager editor, ARPlane plane)
+        private static void AssertDone(PlaneManager planes, ARPlane plane)
         {
             const BindingFlags flags = BindingFlags.Instance | BindingFlags.NonPublic;
-            Assert.Null(typeof(EditorPlaneManager).GetField("ActivePlaneSelected", flags).GetValue(editor));
+            Assert.Null(typeof(PlaneManager).GetField("ActivePlaneSelected", flags).GetValue(planes));
             Assert.Null(typeof(ARPlane).GetField("OnPlaceEvent", flags).GetValue(plane));
         }
 
@@ -210,14 +213,6 @@ namespace Tests
             ExampleScene.Set(manager, "_hitPointCount", hitPoints);
             ExampleScene.Set(scene.Bootstrap, "_planeManager", manager);
             return manager;
-        }
-
-        private static EditorPlaneManager AddEditorPlaneManager(ExampleScene scene, ARPlane plane)
-        {
-            var editor = scene.Root("AR").AddComponent<EditorPlaneManager>();
-            ExampleScene.Set(editor, "_plane", plane);
-            ExampleScene.Set(scene.Bootstrap, "_planeManager", editor);
-            return editor;
         }
 
         // A started AR scene whose camera looks straight down from 5 above (X, 0, 0), where a found

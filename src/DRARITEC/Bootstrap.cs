@@ -93,6 +93,24 @@ namespace DRARITEC
         }
 
         /// <summary>
+        /// In a scene with a plane manager, the plane at the screen's centre is looked for each
+        /// frame while no plane is active, and made the active one as soon as it is found.
+        /// </summary>
+        private void Update()
+        {
+            var planeManager = _planeManager as IPlaneManager;
+            if (_planeManager == null || planeManager.ActivePlane != null)
+            {
+                return;
+            }
+            planeManager.UpdateFocus();
+            if (planeManager.DetectedPlane != null)
+            {
+                planeManager.ActivatePlane();
+            }
+        }
+
+        /// <summary>
         /// HintManager reads what its own Start collected, so hints load a frame later.
         /// </summary>
         private IEnumerator LoadHintsAfterStart()
