@@ -27,9 +27,9 @@ namespace Tests
         /// <summary>
         /// The example scene with both panels in its UI, and a saved panel state when given.
         /// </summary>
-        private void Create(string panelState = null)
+        private void Create(string panelState = null, bool keepSave = false)
         {
-            _scene = TestScene.Create();
+            _scene = keepSave ? ExampleScene.Create("LOC_Room") : TestScene.Create();
             if (panelState != null)
             {
                 PlayerPrefs.SetString("State_Panel", "{\"Format\":27,\"GroupStates\":[]," + panelState + "}");
@@ -146,6 +146,46 @@ namespace Tests
             Assert.Equal(-3000f, hat.transform.position.y);
             Assert.Equal("LOC_Panel", _scene.ObjectIndexer.PanelState.Clothes["CLO_Hat"]);
             Assert.True(copy == null);
+        }
+
+        /// <summary>
+        /// A finger lets the hat and the bear go over their panels (boxes in front of the camera),
+        /// which take them; the hat over the character panel is refused and lands. A save and a load
+        /// keep both in the panels.
+        /// </summary>
+        [Fact]
+        public void DroppedOnThePanels_ClothAndCharacterAreTaken_AClothOnTheCharacterPanelIsNot()
+        {
+            Create();
+            var characterPanel = new Vector3(-3f, 2f, 4f);
+            var clothPanel = new Vector3(3f, 2f, 4f);
+            _characters.gameObject.AddComponent<BoxCollider>().size = new Vector3(1.5f, 1f, 0.2f);
+            _characters.transform.position = characterPanel;
+            _clothes.gameObject.AddComponent<BoxCollider>().size = new Vector3(1.5f, 1f, 0.2f);
+            _clothes.transform.position = clothPanel;
+            _scene.Start();
+            var hat = Find("CLO_Hat");
+            var bear = Find("CHA_Bear");
+            var panelState = _scene.ObjectIndexer.PanelState;
+
+            Drags.Drag(_scene, hat, characterPanel);
+            Assert.Equal(0.1f, hat.transform.position.y, 3); // landed on the floor
+            Assert.Equal("LOC_Room", panelState.Clothes["CLO_Hat"]);
+            Drags.Drag(_scene, hat, clothPanel);
+            Drags.Drag(_scene, bear, characterPanel);
+
+            Assert.Equal(new[] { "CLO_Hat", "CLO_Scarf" }, Names(_clothes));
+            Assert.Equal(new[] { "CHA_Bear", "CHA_Bunny" }, Names(_characters));
+            Assert.Equal(-3000f, hat.transform.position.y);
+            Assert.Equal(-3000f, bear.transform.position.y);
+            Assert.Equal("LOC_Panel", panelState.Clothes["CLO_Hat"]);
+            Assert.Equal("LOC_Panel", panelState.Characters["CHA_Bear"]);
+
+            Engine.Pause(true);
+            Create(keepSave: true);
+            _scene.Start();
+            Assert.Equal(new[] { "CLO_Hat", "CLO_Scarf" }, Names(_clothes));
+            Assert.Equal(new[] { "CHA_Bear", "CHA_Bunny" }, Names(_characters));
         }
 
         [Fact]

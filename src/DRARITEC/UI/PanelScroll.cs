@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using DG.Tweening;
 using DRARITEC.InApp;
 using DRARITEC.Manipulation.Controllers;
+using DRARITEC.Manipulation.Drop;
 using DRARITEC.State;
 using UnityDI;
 using UnityDI.SceneObjectBinding;
@@ -12,9 +13,9 @@ namespace DRARITEC.UI
 {
     /// <summary>
     /// Scrolling panel that keeps objects taken out of the game as a row of icons. It fills itself
-    /// (Init) when the loaded state is restored (ManualStart).
+    /// (Init) when the loaded state is restored (ManualStart), and takes the objects dropped on it.
     /// </summary>
-    public class PanelScroll : SceneObject
+    public class PanelScroll : SceneObject, IDropDetector
     {
         [SerializeField]
         private PanelIcon _iconPrefab;
@@ -94,6 +95,14 @@ namespace DRARITEC.UI
                 OpenPanel(movableObject);
             }
             return true;
+        }
+
+        /// <summary>
+        /// An object let go over the panel is offered to it.
+        /// </summary>
+        public bool TryDrop(MovableObject movableObject)
+        {
+            return TryToTransmitMovableObjectFromGame(movableObject);
         }
 
         /// <summary>

@@ -16,7 +16,8 @@ namespace DRARITEC.Manipulation.Controllers
 {
     /// <summary>
     /// An item the player drags with a finger: it follows the pointer while pressed and, on release,
-    /// goes into a drop detector under the pointer or lands on the surface the surface finder picks.
+    /// goes into a drop detector under the pointer (a slot, a panel) or lands on the surface the
+    /// surface finder picks.
     /// </summary>
     public class MovableObject : SceneObject, IStateSerializable
     {
@@ -224,9 +225,11 @@ namespace DRARITEC.Manipulation.Controllers
             _isDragging = false;
             var rb = GetComponent<Rigidbody>();
 
+            var dropPosition = transform.position;
             if (TryDropToDetector(eventData))
             {
-                if (!IsAttached)
+                // Back to the start, unless a slot holds it or the detector took it away (a panel).
+                if (!IsAttached && transform.position == dropPosition)
                 {
                     transform.position = _startPosition;
                     rb.isKinematic = IsKinematic;
