@@ -33,6 +33,10 @@ public class ShowThoughts : SceneObject
     {
         if (plane != null)
         {
+            if (_surface != null)
+            {
+                _surface.OnPlaceEvent -= OnPlace;
+            }
             _surface = PlaneManager.ActivePlane;
             _surface.OnPlaceEvent += OnPlace;
         }
@@ -66,6 +70,12 @@ public class ShowThoughts : SceneObject
                 // Characters are told apart by name, not by reference.
                 all = all.FindAll(c => c.name != _movableObject.name);
                 Debug.Log(all.Count);
+                // With no other character there is nothing to wish for.
+                if (all.Count == 0)
+                {
+                    Complete();
+                    return;
+                }
                 // The integer Random.Range excludes its upper bound, so the index stays within the
                 // list.
                 _desiredChar = all[UnityEngine.Random.Range(0,all.Count)];

@@ -55,6 +55,8 @@ namespace Tests
             TestScene.Step(1);
             Assert.Equal(3, selected.Count);
             Assert.Same(planes.ActivePlane, selected[2]);
+            Assert.False(plane); // the plane it replaces is gone
+            Assert.Single(Object.FindObjectsOfType<ARPlane>());
         }
 
         [Theory]
@@ -165,6 +167,20 @@ namespace Tests
             TestScene.Step(47);
             Assert.True(thoughts);
             TestScene.Step(3);
+            Assert.False(thoughts);
+            AssertDone(planes, planes.ActivePlane);
+        }
+
+        [Fact]
+        public void Thought_WithNoOtherCharacterToAskFor_IsDone()
+        {
+            var scene = ThoughtsScene(out var planes, out var thoughts, out var arBear);
+            foreach (var other in Object.FindObjectsOfType<CharacterMovableObject>().Where(c => c != arBear))
+            {
+                other.gameObject.SetActive(false);
+            }
+
+            Drags.Drag(scene, arBear, planes.ActivePlane.transform.position + new Vector3(1f, 0.1f, 0.5f));
             Assert.False(thoughts);
             AssertDone(planes, planes.ActivePlane);
         }

@@ -178,7 +178,7 @@ namespace Tests
         }
 
         [Fact]
-        public void BannerWithoutView_IsDestroyed_AndSendsNothing()
+        public void BannerWithoutView_IsDestroyed_AndIsNotReportedShown()
         {
             StartScene(Frequency(true, 0, 0, 1, 0), scene =>
             {
@@ -190,7 +190,7 @@ namespace Tests
             _scene.BannerController.ShowBanner();
             TestScene.Step(3);
 
-            Assert.Equal(new[] { "101" }, _shown);
+            Assert.Empty(_shown);
             Assert.Null(_scene.UIController.GetComponentInChildren<Window>());
             Assert.Empty(StandInServer.Statistics);
         }

@@ -104,6 +104,45 @@ namespace Tests
             Assert.Equal(2, owners.Count);
         }
 
+        /// <summary>
+        /// LOC_Garden's one random hint taps the stone: with no stone no pick is valid, with a stone
+        /// that is no game object the hint's data still finds it missing; the game goes on each time.
+        /// </summary>
+        [Fact]
+        public void WithNoValidRandomHint_TheFramesGoOn_AndNothingShows()
+        {
+            var scene = TestScene.Create("LOC_Garden");
+            PlayerPrefs.SetString("State_Panel", "{\"Format\":27,\"GroupStates\":[],\"Characters\":{\"CHA_Bear\":\"LOC_Garden\"}}");
+            scene.Start();
+            var stepping = System.Threading.Tasks.Task.Run(() =>
+            {
+                TestScene.Step(50);
+                new GameObject("PROP_Stone");
+                TestScene.Step(50);
+            });
+
+            Assert.True(stepping.Wait(System.TimeSpan.FromSeconds(20)));
+            Assert.Null(scene.HintManager.LastHintInstance);
+        }
+
+        [Fact]
+        public void WhenTheOwnerRulesLeaveNoHero_NoHintShows_UntilTheRulesAllowOne()
+        {
+            RoomScene(out var bear, out _, out _, out var hints, out _);
+            foreach (var hint in hints.RandomHintsInstances)
+            {
+                hint.Data.PermanentOwner["CHA_Bear"] = false;
+                hint.Data.PermanentOwner["CHA_Bunny"] = false;
+                hint.Data.PermanentOwner["CHA_Nobody"] = true;
+            }
+            TestScene.Step(50);
+            Assert.Null(hints.LastHintInstance);
+
+            hints.RandomHintsInstances.ForEach(h => h.Data.PermanentOwner.Clear());
+            StepUntil(() => hints.LastHintInstance != null);
+            Assert.Same(bear, hints.LastHintInstance.Owner);
+        }
+
         [Fact]
         public void WithOnlyTheLastHeroLeft_TheDrawGivesUp_AndAnOwnerNoLongerAHeroIsCleared()
         {

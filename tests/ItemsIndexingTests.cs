@@ -214,24 +214,27 @@ namespace Tests
         }
 
         [Fact]
-        public void DespawnTakesEveryCharacterOfThatNameAndThrowsForAnExtraNeverCounted()
+        public void DespawnTakesOnlyThatObject_AlsoFromTheArList_AndThrowsForAnExtraNeverCounted()
         {
             _scene.Start();
             var indexer = _scene.ObjectIndexer;
             var despawned = new List<string>();
             indexer.OnObjectDespawnCallback += (name, extra) => despawned.Add(name + " " + extra);
             var bear = ObjectIndexer.GetObjectByName("CHA_Bear");
-            indexer.AllCharacters.Add(bear);
+            var copy = Spawn("CHA_Bear", false);
+            var arBear = Spawn("CHA_AR_Bear", false);
             Assert.Equal(2, indexer.AllCharacters.Count(c => c.name == "CHA_Bear"));
 
             _scene.Spawner.Despawn(bear);
-            Assert.DoesNotContain(indexer.AllCharacters, c => c.name == "CHA_Bear");
-            Assert.Equal(new[] { "CHA_Bear False" }, despawned);
+            _scene.Spawner.Despawn(arBear);
+            Assert.Same(copy, Assert.Single(indexer.AllCharacters, c => c.name == "CHA_Bear"));
+            Assert.DoesNotContain(arBear, indexer.AllARCharacters);
+            Assert.Equal(new[] { "CHA_Bear False", "CHA_AR_Bear False" }, despawned);
 
             var stray = ObjectIndexer.GetObjectByName("PROP_Ball");
             stray.UniqueId.Extra = true;
             Assert.Throws<KeyNotFoundException>(() => _scene.Spawner.Despawn(stray));
-            Assert.Throws<InvalidOperationException>(() => ObjectIndexer.GetObjectByName("CHA_Bear"));
+            Assert.Throws<InvalidOperationException>(() => ObjectIndexer.GetObjectByName("CHA_AR_Bear"));
             Assert.Null(ObjectIndexer.GetMovableObjectById("guid-bear"));
             Assert.Null(indexer.GetInfo("CHA_Nobody", indexer.CharsInfo));
         }

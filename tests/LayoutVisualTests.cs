@@ -170,12 +170,13 @@ namespace Tests
         }
 
         [Fact]
-        public void VisibleCollider_DrawsItsBoxInWorldSpace()
+        public void VisibleCollider_DrawsItsBoxInTheCollidersAxes()
         {
             var scene = TestScene.Create();
             var crate = scene.Root("Crate");
             crate.transform.position = new Vector3(1f, 2f, 3f);
             crate.transform.localScale = new Vector3(2f, 1f, 1f);
+            crate.transform.rotation = Quaternion.Euler(0f, 45f, 0f);
             var box = crate.AddComponent<BoxCollider>();
             box.center = new Vector3(0f, 0.5f, 0f);
             box.size = new Vector3(1f, 1f, 2f);
@@ -184,10 +185,12 @@ namespace Tests
 
             crate.SendMessage("OnDrawGizmos");
 
+            // The box in the crate's axes: its centre and turn in the matrix, its scaled size.
             var call = Assert.Single(Gizmos.Calls);
             Assert.Equal(Color.green, call.Color);
-            Assert.Equal(new Vector3(1f, 2.5f, 3f), call.Center);
-            Assert.Equal(new Vector3(2f, 1f, 2f), call.Size);
+            Assert.Equal(Matrix4x4.TRS(new Vector3(1f, 2.5f, 3f), crate.transform.rotation, Vector3.one), call.Matrix);
+            Assert.Equal(Vector3.zero, call.Center);
+            Assert.True(call.Size == new Vector3(2f, 1f, 2f)); // Unity's approximate ==
         }
 
         [Fact]

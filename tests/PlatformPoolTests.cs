@@ -168,6 +168,13 @@ namespace Tests
             });
             var calls = new List<string>();
             handler.AddEnterHandler("Base Layer.Idle", () => calls.Add("enter idle"));
+            Action once = null;
+            once = () =>
+            {
+                calls.Add("once 0.2");
+                handler.RemoveHandler("Base Layer.Idle", once); // while the entries after it still run
+            };
+            handler.AddHandler("Base Layer.Idle", once, 0.2f);
             handler.AddHandler("Base Layer.Idle", () => calls.Add("idle 0.5"), 0.5f);
             handler.AddLeaveHandler("Base Layer.Idle", () => calls.Add("leave idle"));
             handler.AddTaggedLeaveHandler("Calm", () => calls.Add("leave calm"));
@@ -181,8 +188,12 @@ namespace Tests
             animator.SetState(0, animator.GetNextAnimatorStateInfo(0));
             TestScene.Step(1);
 
-            Assert.Equal(new[] { "enter idle", "idle 0.5", "enter jump", "idle 0.5", "leave calm", "leave idle" }, calls);
+            Assert.Equal(new[] { "enter idle", "once 0.2", "idle 0.5", "enter jump", "idle 0.5", "leave calm", "leave idle" }, calls);
             Assert.Equal(1.2f, animator.speed, 3);
+
+            animator.SetState(0, new AnimatorStateInfo("Fall", "", 0f, 1f)); // a state with no curve: normal speed
+            TestScene.Step(1);
+            Assert.Equal(1f, animator.speed);
         }
 
         /// <summary>Handlers at 0.1, 0.9, 1.2: a looping state wraps at its end, others run on.</summary>

@@ -118,6 +118,23 @@ namespace Tests
         }
 
         [Fact]
+        public void AListenerThatThrows_LeavesThePurchaseConfirmed_AndTheNextOneGoesThrough()
+        {
+            Create();
+            Start();
+            StorePays("receipt-team-1");
+            StandInServer.AcceptReceipts = true;
+            Action<IProduct> fails = product => throw new InvalidOperationException("a listener's fault");
+            IAPManager.Instance.PurchaseSucceeded += fails;
+            _inApp.Purchase(Team);
+            IAPManager.Instance.PurchaseSucceeded -= fails;
+            StorePays("receipt-track-1");
+            _inApp.Purchase(Track);
+
+            Assert.Equal(new[] { Team, Track }, StandInStore.Confirmed);
+        }
+
+        [Fact]
         public void Purchase_UnpaidOrRefusedByValidation_FailsAndConfirmsNothing()
         {
             Create();

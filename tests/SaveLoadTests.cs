@@ -92,6 +92,27 @@ namespace Tests
         }
 
         [Fact]
+        public void ASceneWithoutAScrollControllerComesBackToo()
+        {
+            var scene = TestScene.Create();
+            var lamp = AddSwitch(scene, "guid-lamp");
+            UnityEngine.Object.DestroyImmediate(scene.Camera.GetComponent<QuabeVia.Controller.Camera.BaseScrollController>());
+            scene.Start();
+            scene.ObjectIndexer.PanelState.Characters.Add("CHA_Bear", "LOC_Room");
+            scene.ObjectIndexer.PanelState.Clothes.Add("CLO_Hat", "LOC_Room");
+            lamp.Switch();
+            scene.StateSerializer.Save("LOC_Room");
+
+            var again = ExampleScene.Create("LOC_Room");
+            lamp = AddSwitch(again, "guid-lamp");
+            UnityEngine.Object.DestroyImmediate(again.Camera.GetComponent<QuabeVia.Controller.Camera.BaseScrollController>());
+            again.Start();
+
+            Assert.False(again.StateSerializer.IsClear);
+            Assert.True(lamp.transform.GetChild(0).gameObject.activeSelf); // ManualStart ran
+        }
+
+        [Fact]
         public void AFirstVisitKeepsTheDesignerObjectsThePanelPlacesHere()
         {
             var scene = TestScene.Create();

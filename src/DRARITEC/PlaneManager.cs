@@ -35,6 +35,7 @@ namespace DRARITEC
         [SerializeField] private GameObject _debugMarker = null;
         [SerializeField] private int _hitPointCount = 5;
         private ARPlane _activePlane;
+        private GameObject _hitTestPlane;
         public DetectedPlane DetectedPlane { get; private set; }
 
         public ARPlane ActivePlane
@@ -93,7 +94,7 @@ namespace DRARITEC
             }
 
             // Raycast results carry the hit plane object, which is reused; hit-test results carry
-            // null and get a new prefab instance.
+            // null and get a new prefab instance in place of the previous one.
             if (plane.GameObject != null)
             {
                 plane.GameObject.transform.rotation = plane.Rotation;
@@ -102,7 +103,11 @@ namespace DRARITEC
             }
 
             Debug.Log($"[AR] Instantiating hit test plane");
-            var planeInstance = Instantiate(_planePrefab);
+            if (_hitTestPlane)
+            {
+                Destroy(_hitTestPlane);
+            }
+            var planeInstance = _hitTestPlane = Instantiate(_planePrefab);
             planeInstance.transform.position = plane.Position;
             planeInstance.transform.rotation = plane.Rotation;
             planeInstance.transform.localScale = Vector3.one;

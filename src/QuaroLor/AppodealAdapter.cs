@@ -17,6 +17,7 @@ namespace QuaroLor
     [SerializeField]
     private string _paidAppKey;
     private bool _videoActuallyStarted;
+    private bool _closedNotified;
 
     public event Action Shown;
 
@@ -47,6 +48,7 @@ namespace QuaroLor
       // Cleared before each attempt so a Shown callback from an earlier ad cannot satisfy this
       // attempt's timeout.
       this._videoActuallyStarted = false;
+      this._closedNotified = false;
       // Returns false without raising Shown when nothing is loaded or the SDK declines to show.
       if (!this.CanShowVideo() || !Appodeal.show(128))
         return false;
@@ -74,6 +76,10 @@ namespace QuaroLor
 
     private void NotifyClosed()
     {
+      // Once per ad: a close after the anti-hang timer has already closed it is not raised again.
+      if (this._closedNotified)
+        return;
+      this._closedNotified = true;
       Action closed = this.Closed;
       if (closed == null)
         return;

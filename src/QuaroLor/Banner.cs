@@ -107,7 +107,11 @@ namespace QuaroLor
             if (view == null)
             {
                 // Throwing here leaves the caller to destroy the instance; the age handler above
-                // is already attached.
+                // is taken off again first.
+                if (_parentalControl != null)
+                {
+                    _parentalControl.AgeConfirmed -= OnAgeConfirmed;
+                }
                 throw new Exception("Can't find BannerView component");
             }
 
@@ -166,6 +170,7 @@ namespace QuaroLor
             if (!string.IsNullOrEmpty(wwwPic.error))
             {
                 Debug.LogWarning("[Banner] Can't download picture: " + wwwPic.error);
+                wwwPic.Dispose();
                 yield break;
             }
 
@@ -176,6 +181,7 @@ namespace QuaroLor
             SendViewStatistics();
 
             view.Show(wwwPic.texture);
+            wwwPic.Dispose();
         }
 
         private void OpenDestPage()
@@ -224,8 +230,7 @@ namespace QuaroLor
 
             UnityWebRequest request = new UnityWebRequest(BannerRequestBuilder.PutLogsUrl(id, action));
             request.method = "PUT";
-            request.Send();
-            yield return request;
+            yield return request.Send();
             Debug.Log("[Banner] PUT: " + request.url);
             if (request.error != null)
             {
@@ -235,6 +240,7 @@ namespace QuaroLor
             {
                 Debug.Log("[Banner] Sending tracking request succeeded");
             }
+            request.Dispose();
         }
 
         private void CloseClicked()

@@ -349,10 +349,13 @@ namespace QuaroLor
                 {
                     Destroy(bannerInstance);
                 }
+                _banner.Closed -= OnBannerClosed;
+                _banner.InternetNotReachable -= OnInternetNotReachable;
+                _banner.PageOpened -= OnPageOpened;
+                return false;
             }
 
-            // Listeners are notified and true returned even when Show threw, with the banner id
-            // and a possibly destroyed instance.
+            // Listeners are notified and true returned only when Show did not throw.
             var banner = BannerShown;
             if (banner != null)
             {
@@ -382,18 +385,18 @@ namespace QuaroLor
                 return false;
             }
 
+            // As on the video path, the limit is checked before fetching from storage.
+            if (_showStats.BannersShown >= _frequencySettings.MaxBannersPerSession)
+            {
+                Debug.Log("[Banner] Banner display limit reached");
+                return false;
+            }
+
             _banner = _storage.GetBannerToShow();
 
             if (_banner == null)
             {
                 Debug.Log("[Banner] No banners to show");
-                return false;
-            }
-
-            // Unlike the video path, the limit is checked after fetching from storage.
-            if (_showStats.BannersShown >= _frequencySettings.MaxBannersPerSession)
-            {
-                Debug.Log("[Banner] Banner display limit reached");
                 return false;
             }
 
@@ -417,6 +420,10 @@ namespace QuaroLor
                 {
                     Destroy(bannerInstance);
                 }
+                _banner.Closed -= OnBannerClosed;
+                _banner.InternetNotReachable -= OnInternetNotReachable;
+                _banner.PageOpened -= OnPageOpened;
+                return false;
             }
 
             var banner = BannerShown;

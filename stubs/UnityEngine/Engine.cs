@@ -321,7 +321,7 @@ namespace UnityEngine
             }
         }
 
-        /// <summary>Runs the coroutine to its next yield; a yielded IEnumerator (also WWW, UnityWebRequest) runs nested.</summary>
+        /// <summary>Runs the coroutine to its next yield; a yielded IEnumerator (also WWW, UnityWebRequestAsyncOperation) runs nested.</summary>
         internal static void Advance(Coroutine co)
         {
             co.Frame = _frame;

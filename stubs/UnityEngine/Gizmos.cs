@@ -1,4 +1,4 @@
-// Stand-in for UnityEngine.Gizmos: keeps each draw call (with its colour) in Gizmos.Calls.
+// Stand-in for UnityEngine.Gizmos: keeps each draw call (with its colour and matrix) in Gizmos.Calls.
 using System.Collections.Generic;
 
 namespace UnityEngine
@@ -11,6 +11,7 @@ namespace UnityEngine
             public Vector3 Center;
             public Vector3 Size;
             public Color Color;
+            public Matrix4x4 Matrix;
         }
 
         /// <summary>The stand-in's own: every draw call since Engine.Reset.</summary>
@@ -22,12 +23,15 @@ namespace UnityEngine
             {
                 Calls.Clear();
                 color = Color.white;
+                matrix = Matrix4x4.identity;
             };
         }
 
         public static Color color { get; set; } = Color.white;
 
+        public static Matrix4x4 matrix { get; set; } = Matrix4x4.identity;
+
         public static void DrawWireCube(Vector3 center, Vector3 size) =>
-            Calls.Add(new Call { Center = center, Size = size, Color = color });
+            Calls.Add(new Call { Center = center, Size = size, Color = color, Matrix = matrix });
     }
 }

@@ -9,6 +9,8 @@ namespace UnityEngine
         public float m02, m12, m22;
         public float m03, m13, m23;
 
+        public static Matrix4x4 identity => TRS(Vector3.zero, Quaternion.identity, Vector3.one);
+
         public static Matrix4x4 TRS(Vector3 pos, Quaternion q, Vector3 s)
         {
             Vector3 y = q * Vector3.up * s.y, z = q * Vector3.forward * s.z;

@@ -1,6 +1,7 @@
 // Stands in for UnityEngine.WWW and UnityEngine.Networking.UnityWebRequest (with DownloadHandler and
 // UnityWebRequestAsyncOperation): real requests over HttpClient, file:// read from disk. A coroutine that
-// yields one of them resumes once the request has finished (they are IEnumerators whose MoveNext waits).
+// yields a WWW or the operation of a sent UnityWebRequest resumes once the request has finished (they are
+// IEnumerators whose MoveNext waits); one that yields the UnityWebRequest itself waits one frame, as in Unity.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -132,7 +133,7 @@ namespace UnityEngine.Networking
         }
     }
 
-    public class UnityWebRequest : IEnumerator, IDisposable
+    public class UnityWebRequest : IDisposable
     {
         private WebCall _call;
 
@@ -207,18 +208,12 @@ namespace UnityEngine.Networking
             }
         }
 
-        public object Current => null;
-
         /// <summary>Waits for the sent request; false once it has finished (never sent: nothing to wait for).</summary>
-        public bool MoveNext()
+        internal bool MoveNext()
         {
             _call?.Wait();
             Finish();
             return false;
-        }
-
-        public void Reset()
-        {
         }
 
         public void Dispose()

@@ -22,13 +22,15 @@ namespace DRARITEC.Config
     }
 
     /// <summary>
-    /// Loads on first call. Returns the first key containing itemId as a substring, so "cup" also
-    /// matches "cup_big". Unknown ids log an error and get an empty ItemInfo.
+    /// Loads on first call. Returns the exact key, else the first key containing itemId as a
+    /// substring, so "cup" also matches "cup_big". Unknown ids log an error and get an empty ItemInfo.
     /// </summary>
     public ItemInfo GetItemInfo(String itemId)
     {
       if (this._mainConfig == null)
         this.Load();
+      if (this._mainConfig.ItemInfos.ContainsKey(itemId))
+        return this._mainConfig.ItemInfos[itemId];
       foreach (String key in this._mainConfig.ItemInfos.Keys)
       {
         if (key.Contains(itemId))

@@ -301,8 +301,12 @@ namespace DRARITEC.Hint
                         do
                         {
                             randomHintInstanse = RandomHint();
-                        } while (_lastHintInstance == randomHintInstanse && RandomHintsInstances.Count(h => h.Data.PayHint == randomHintInstanse.Data.PayHint) > 1);
+                        } while (randomHintInstanse && _lastHintInstance == randomHintInstanse && RandomHintsInstances.Count(h => h.Data.PayHint == randomHintInstanse.Data.PayHint) > 1);
                     }
+
+                    // No valid hint was drawn: another pick is tried on the next pass.
+                    if (!randomHintInstanse)
+                        continue;
 
                     // An owner that is no longer an eligible hero is cleared, so a despawned
                     // character does not keep the hint.
@@ -349,6 +353,9 @@ namespace DRARITEC.Hint
                         }
                     }
 
+                    if (heroes.Count == 0)
+                        continue;
+
                     CharacterMovableObject h1 = null;
                     var pickRandom = false;
                     // The hero draw is capped at 51 attempts, because every hero can fail the
@@ -360,16 +367,16 @@ namespace DRARITEC.Hint
                             break;
                         while_count++;
                         // Random.Range with int bounds excludes the upper bound, so this indexes
-                        // 0..Count-1; an empty heroes list throws here.
+                        // 0..Count-1; the list is not empty here.
                         h1 = heroes[Random.Range(0, heroes.Count)];
                         if (h1)
                         {
                             pickRandom = h1 != _lastHero && !h1.IsDisable && InAppManager.IsPurchasableObjectAvailable(h1.name);
                         }
                     }
-                    // Passing the cap leaves while_count at 51, so this branch runs only when a
-                    // hero was accepted before the cap.
-                    if (while_count < 50)
+                    // Passing the cap leaves pickRandom false, so this branch runs only when a
+                    // hero was accepted.
+                    if (pickRandom)
                     {
                         randomHintInstanse.Owner = _lastHero = h1;
                         // Owner and _lastHero are set even when the hint is already satisfied and
@@ -417,10 +424,10 @@ namespace DRARITEC.Hint
 
         /// <summary>
         /// Checks that the target of a hint is present in the scene and in the current event space;
-        /// if not, it retries with a random hint from all instances, PayHint included. This
-        /// recursion has no depth limit and only ends once a valid hint is drawn.
+        /// if not, it retries with a random hint from all instances, PayHint included, and gives
+        /// null after 50 retries without a valid hint.
         /// </summary>
-        private Hint IsHint(Hint hint)
+        private Hint IsHint(Hint hint, int retries = 0)
         {
             var randomHint = hint.Data as RandomHintData;
             if (randomHint is UseTapHintData)
@@ -433,7 +440,7 @@ namespace DRARITEC.Hint
                 else
                 {
                     var retryHint = RandomHintsInstances[Random.Range(0, RandomHintsInstances.Count)];
-                    return IsHint(retryHint);
+                    return retries < 50 ? IsHint(retryHint, retries + 1) : null;
                 }
             }
             if (randomHint is ConsumeHintData)
@@ -467,7 +474,7 @@ namespace DRARITEC.Hint
                 else
                 {
                     var retryHint = RandomHintsInstances[Random.Range(0, RandomHintsInstances.Count)];
-                    return IsHint(retryHint);
+                    return retries < 50 ? IsHint(retryHint, retries + 1) : null;
                 }
             }
             if (randomHint is UseRequiredInstrumentHintData)
@@ -496,7 +503,7 @@ namespace DRARITEC.Hint
                 else
                 {
                     var retryHint = RandomHintsInstances[Random.Range(0, RandomHintsInstances.Count)];
-                    return IsHint(retryHint);
+                    return retries < 50 ? IsHint(retryHint, retries + 1) : null;
                 }
             }
             return hint;

@@ -322,7 +322,6 @@ namespace DRARITEC.IAP
                         }
                     } catch (Exception e) {
                         Debug.LogError($"[IAP] Exception in client code: {e}");
-                        return;
                     }
                     
                     _storeController.ConfirmPendingPurchase(product.Product);

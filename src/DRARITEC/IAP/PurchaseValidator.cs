@@ -59,9 +59,9 @@ namespace DRARITEC.IAP
 
         private static IEnumerator Send(UnityWebRequest request, Action onDone)
         {
-            request.Send();
-            yield return request;
+            yield return request.Send();
             onDone();
+            request.Dispose();
         }
     }
 }

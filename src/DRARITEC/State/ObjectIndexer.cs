@@ -218,12 +218,11 @@ namespace DRARITEC.State
                 // Extra copies get a new random GUID on every call. Other objects take the GUID
                 // kept in SceneConfig, which stays the same between runs.
                 var objGuid = extra ? Guid.NewGuid().ToString() : SceneConfig.GetGuidForGameObject(stateSerializableSceneObject);
-                // A missing GUID stops the whole object here, so serializables after this one keep
-                // their previous UniqueId.
+                // A missing GUID skips only this part; it keeps its previous UniqueId.
                 if (objGuid == null)
                 {
                     Debug.LogError("GUID IS NOT SET FOR " + stateSerializableSceneObject.name + "(" + stateSerializableSceneObject.GetType() + ") IN " + movableObject.name);
-                    return;
+                    continue;
                 }
                 stateSerializable.UniqueId = new UniqueId
                 {
@@ -245,7 +244,7 @@ namespace DRARITEC.State
                 if (!String.IsNullOrEmpty(uniqueid.Guid)) continue;
                 var staticSceneObject = staticSerializableObject as SceneObject;
                 var objGuid = SceneConfig.GetGuidForGameObject(staticSceneObject);
-                // Unlike movable objects, a missing GUID here skips only this one object.
+                // As for the parts of movable objects, a missing GUID here skips only this one object.
                 if (objGuid == null)
                 {
                     Debug.LogError("GUID IS NOT SET FOR " + staticSceneObject.name + "(" + staticSceneObject.GetType() + ") IN " + pgameObject.name);
@@ -403,8 +402,8 @@ namespace DRARITEC.State
         }
 
         /// <summary>
-        /// The callback fires for extra and non-extra objects alike. AR characters and AR props are
-        /// left in their lists here.
+        /// The callback fires for extra and non-extra objects alike. Only this instance leaves the
+        /// lists, AR ones included.
         /// </summary>
         public void OnDespawn(MovableObject mobject)
         {
@@ -433,14 +432,18 @@ namespace DRARITEC.State
 
             if (mobject is CharacterMovableObject)
             {
-                // Removal is by name, so every listed object sharing this name is removed, not
-                // only this instance.
-                AllCharacters.RemoveAll(mo => mo.name == mobject.name);
+                AllCharacters.Remove(mobject);
+                AllARCharacters.Remove(mobject);
             }
 
             if (mobject is ClothMovableObject)
             {
-                AllClothes.RemoveAll(mo => mo.name == mobject.name);
+                AllClothes.Remove(mobject);
+            }
+
+            if (mobject is ArMovableObject)
+            {
+                AllARProps.Remove(mobject);
             }
 
             if (OnObjectDespawnCallback != null)

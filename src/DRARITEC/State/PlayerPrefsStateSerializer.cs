@@ -249,8 +249,12 @@ namespace DRARITEC.State
                 DataAcceptor.CountExtraObjectsFromOtherScenes(ObjectIndexer, currentScene);
 
                 
-                // Unlike Save, this line needs a BaseScrollController in the scene.
-                FindObjectOfType<BaseScrollController>().transform.position = state.ScrollPosition.ToVector3();
+                // As in Save, a scene without a BaseScrollController has no scroll position.
+                var scrollController = FindObjectOfType<BaseScrollController>();
+                if (scrollController != null && state.ScrollPosition != null)
+                {
+                    scrollController.transform.position = state.ScrollPosition.ToVector3();
+                }
             }
 
             // Runs after restoring, so every SceneObject sees its restored state in ManualStart.

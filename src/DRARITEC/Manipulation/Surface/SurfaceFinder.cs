@@ -147,6 +147,7 @@ namespace DRARITEC.Manipulation.Surface
                    Config.ClosestObjectDistance)
             {
                 movableObject.transform.position = movableObject.transform.position - cameraDirection * Step;
+                var stepPosition = movableObject.transform.position;
 
                 var result = SurfaceHelper.AboveGroundTest(
                     movableObject,
@@ -160,6 +161,9 @@ namespace DRARITEC.Manipulation.Surface
                 {
                     return surfaceInfo;
                 }
+
+                // The test leaves the object at the camera; the next step goes on from this one.
+                movableObject.transform.position = stepPosition;
             }
 
             var directions = new List<Vector3>()

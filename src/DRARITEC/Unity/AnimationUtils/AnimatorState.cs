@@ -75,9 +75,9 @@ namespace DRARITEC.Unity.AnimationUtils
         {
             get
             {
-                // With no curve, speed is 0, which stops the Animator when speeds come from
-                // curves.
-                return SpeedCurve == null ? 0 : SpeedCurve.Evaluate(AnimatorStateInfo.normalizedTime);
+                // With no curve, speed is 1, so the Animator plays such a state at its normal speed
+                // when speeds come from curves.
+                return SpeedCurve == null ? 1 : SpeedCurve.Evaluate(AnimatorStateInfo.normalizedTime);
             }
         }
 
@@ -176,11 +176,12 @@ namespace DRARITEC.Unity.AnimationUtils
 
         private void FireStateEventsNoLoop(float startTime, float endTime)
         {
-            // The count is fixed before the loop, so handlers added during it wait for the next
-            // update, and removing one during the loop can throw.
-            for (int i = 0, count = _entries.Count; i < count; i++)
+            // The loop runs over a copy, so handlers added or removed during it take effect on the
+            // next update.
+            var entries = _entries.ToArray();
+            for (int i = 0, count = entries.Length; i < count; i++)
             {
-                var entry = _entries[i];
+                var entry = entries[i];
                 if (entry.NormalizedTime < 0.0f)
                     entry.Handler();
                 else if(startTime <= entry.NormalizedTime && entry.NormalizedTime < endTime)

@@ -47,7 +47,7 @@ namespace DRARITEC.Unity.AnimationUtils
                 new AnimatorState(c.AnimationName, c.Curve)));
 
             // Even an empty list turns on curve speed, so states without a curve will set speed to
-            // 0.
+            // 1.
             if (curves != null)
                 _updateSpeedFromCurves = true;
         }

@@ -82,10 +82,8 @@ namespace DRARITEC.Unity.ObjectPool
 			{
 				xform.localPosition = ScrapyardLocation;
 			}
-			else
+			else if (poolHeap != null)
 			{
-				// A null poolHeap here detaches the object to the scene root at local zero rather
-				// than leaving it in place.
 				xform.parent = poolHeap;
 				xform.localPosition = Vector3.zero;
 			}
