@@ -106,7 +106,7 @@ namespace Tests
 
         /// <summary>
         /// LOC_Garden's one random hint taps the stone: with no stone no pick is valid, with a stone
-        /// that is no game object the hint's data still finds it missing; the game goes on each time.
+        /// that is no movable or static object the hint's data still finds it missing; the game goes on.
         /// </summary>
         [Fact]
         public void WithNoValidRandomHint_TheFramesGoOn_AndNothingShows()
