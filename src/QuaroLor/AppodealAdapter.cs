@@ -26,17 +26,16 @@ namespace QuaroLor
     public void Awake()
     {
       // Kept across scene loads so the SDK callbacks registered below keep reaching a live object.
-      DontDestroyOnLoad((UnityEngine.Object) this.gameObject);
+      DontDestroyOnLoad(this.gameObject);
       Appodeal.disableLocationPermissionCheck();
       // Listeners are set before initialize, so SDK events raised during start-up already have a
       // receiver.
-      Appodeal.setRewardedVideoCallbacks((IRewardedVideoAdListener) this);
-      Appodeal.setNonSkippableVideoCallbacks((INonSkippableVideoAdListener) this);
+      Appodeal.setRewardedVideoCallbacks(this);
+      Appodeal.setNonSkippableVideoCallbacks(this);
       // The same ad type value goes to initialize, isLoaded and show, so all three must change
       // together.
-      int num = 128;
-      Debug.Log((object) ("[Appodeal] initialize: " + this._freeAppKey));
-      Appodeal.initialize(this._freeAppKey, num);
+      Debug.Log("[Appodeal] initialize: " + this._freeAppKey);
+      Appodeal.initialize(this._freeAppKey, 128);
     }
 
     public void Init()
@@ -52,9 +51,7 @@ namespace QuaroLor
       // Returns false without raising Shown when nothing is loaded or the SDK declines to show.
       if (!this.CanShowVideo() || !Appodeal.show(128))
         return false;
-      Action shown = this.Shown;
-      if (shown != null)
-        shown();
+      this.Shown?.Invoke();
       // If no Shown callback arrives within 5 seconds, Closed is raised anyway so callers waiting
       // for it do not hang.
       this.StartCoroutine(this.AntiHangTimer());
@@ -70,7 +67,7 @@ namespace QuaroLor
     {
       if (Appodeal.isLoaded(128))
         return true;
-      Debug.Log((object) "[Appodeal] Skip video: Video not loaded");
+      Debug.Log("[Appodeal] Skip video: Video not loaded");
       return false;
     }
 
@@ -80,73 +77,70 @@ namespace QuaroLor
       if (this._closedNotified)
         return;
       this._closedNotified = true;
-      Action closed = this.Closed;
-      if (closed == null)
-        return;
-      closed();
+      this.Closed?.Invoke();
     }
 
     private System.Collections.IEnumerator AntiHangTimer()
     {
-      yield return (object) new WaitForSeconds(5f);
+      yield return new WaitForSeconds(5f);
       if (!this._videoActuallyStarted)
       {
-        Debug.Log((object) "Ad not started after 5 seconds");
+        Debug.Log("Ad not started after 5 seconds");
         this.NotifyClosed();
       }
     }
 
     void INonSkippableVideoAdListener.onNonSkippableVideoLoaded()
     {
-      Debug.Log((object) "[Appodeal] Non-skippable video loaded");
+      Debug.Log("[Appodeal] Non-skippable video loaded");
     }
 
     void INonSkippableVideoAdListener.onNonSkippableVideoFailedToLoad()
     {
-      Debug.Log((object) "[Appodeal] Non-skippable video failed to load");
+      Debug.Log("[Appodeal] Non-skippable video failed to load");
     }
 
     void INonSkippableVideoAdListener.onNonSkippableVideoShown()
     {
-      Debug.Log((object) "[Appodeal] Non-skippable video shown");
+      Debug.Log("[Appodeal] Non-skippable video shown");
       this._videoActuallyStarted = true;
     }
 
     void INonSkippableVideoAdListener.onNonSkippableVideoFinished()
     {
-      Debug.Log((object) "[Appodeal] Non-skippable video finished");
+      Debug.Log("[Appodeal] Non-skippable video finished");
     }
 
     void INonSkippableVideoAdListener.onNonSkippableVideoClosed(bool finished)
     {
-      Debug.Log((object) "[Appodeal] Non-skippable video closed");
+      Debug.Log("[Appodeal] Non-skippable video closed");
       this.NotifyClosed();
     }
 
     void IRewardedVideoAdListener.onRewardedVideoLoaded()
     {
-      Debug.Log((object) "[Appodeal] Rewarded video loaded");
+      Debug.Log("[Appodeal] Rewarded video loaded");
     }
 
     void IRewardedVideoAdListener.onRewardedVideoFailedToLoad()
     {
-      Debug.Log((object) "[Appodeal] Rewarded video failed to load");
+      Debug.Log("[Appodeal] Rewarded video failed to load");
     }
 
     void IRewardedVideoAdListener.onRewardedVideoShown()
     {
-      Debug.Log((object) "[Appodeal] Rewarded video shown");
+      Debug.Log("[Appodeal] Rewarded video shown");
       this._videoActuallyStarted = true;
     }
 
     void IRewardedVideoAdListener.onRewardedVideoFinished(int amount, string name)
     {
-      Debug.Log((object) "[Appodeal] Rewarded video finished");
+      Debug.Log("[Appodeal] Rewarded video finished");
     }
 
     void IRewardedVideoAdListener.onRewardedVideoClosed(bool finished)
     {
-      Debug.Log((object) "[Appodeal] Rewarded video closed");
+      Debug.Log("[Appodeal] Rewarded video closed");
       this.NotifyClosed();
     }
   }
