@@ -356,17 +356,8 @@ namespace QuaroLor
             }
 
             // Listeners are notified and true returned only when Show did not throw.
-            var banner = BannerShown;
-            if (banner != null)
-            {
-                banner(_banner.Id);
-            }
-
-            var bannerRef = BannerShownRef;
-            if (bannerRef != null)
-            {
-                bannerRef(_banner.Id, bannerInstance);
-            }
+            BannerShown?.Invoke(_banner.Id);
+            BannerShownRef?.Invoke(_banner.Id, bannerInstance);
 
             return true;
         }
@@ -426,17 +417,8 @@ namespace QuaroLor
                 return false;
             }
 
-            var banner = BannerShown;
-            if (banner != null)
-            {
-                banner(_banner.Id);
-            }
-
-            var bannerRef = BannerShownRef;
-            if (bannerRef != null)
-            {
-                bannerRef(_banner.Id, bannerInstance);
-            }
+            BannerShown?.Invoke(_banner.Id);
+            BannerShownRef?.Invoke(_banner.Id, bannerInstance);
 
             return true;
         }
