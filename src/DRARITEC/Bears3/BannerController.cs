@@ -37,8 +37,8 @@ namespace DRARITEC.Bears3
     /// </summary>
     private void BannerShown(String id, GameObject banner)
     {
-      Window component = banner.GetComponent<Window>();
-      this.UiController.AddBannerWindow(component);
+      Window window = banner.GetComponent<Window>();
+      this.UiController.AddBannerWindow(window);
     }
 
     public void ShowParentalControl()
