@@ -36,7 +36,7 @@ namespace DRARITEC.Config
         if (key.Contains(itemId))
           return this._mainConfig.ItemInfos[key];
       }
-      Debug.LogError((object) ("Can't find info for object \"" + itemId + "\""));
+      Debug.LogError("Can't find info for object \"" + itemId + "\"");
       ItemInfo itemInfo = new ItemInfo();
       itemInfo.CantBePlacedAt = new String[0];
       return itemInfo;
@@ -47,7 +47,7 @@ namespace DRARITEC.Config
       if (this._mainConfig == null)
         this.Load();
       // True when any item has itemId as an exact interaction key.
-      return this._mainConfig.ItemInfos.Values.Any((Func<ItemInfo, Boolean>) (info => info.Interactions.ContainsKey(itemId)));
+      return this._mainConfig.ItemInfos.Values.Any(info => info.Interactions.ContainsKey(itemId));
     }
 
     private class MainConfig

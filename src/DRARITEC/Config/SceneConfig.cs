@@ -23,16 +23,16 @@ namespace DRARITEC.Config
     {
       foreach (GameObject2Guid gameObject2Guid in this._sceneObject2Guid)
       {
-        if ((UnityEngine.Object) gameObject2Guid.sceneObject == (UnityEngine.Object) sceneObject)
+        if (gameObject2Guid.sceneObject == sceneObject)
           return gameObject2Guid.guid;
       }
-      return (String) null;
+      return null;
     }
 
     public Boolean IsGuidExist(String guid)
     {
       // Exact string match. Duplicate guids are allowed, and any one of them makes this true.
-      return this._sceneObject2Guid.Any<GameObject2Guid>((Func<GameObject2Guid, Boolean>) (kv => kv.guid == guid));
+      return this._sceneObject2Guid.Any(kv => kv.guid == guid);
     }
 
     [Serializable]
