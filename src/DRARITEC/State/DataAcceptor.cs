@@ -243,7 +243,7 @@ namespace DRARITEC.State
                 }
                 if (holder == null || !holder.gameObject.activeInHierarchy)
                 {
-                    ((IDropDetector) slot).TryDrop(waiting.Key);
+                    slot.TryDrop(waiting.Key);
                 }
             }
             return unsaved;
@@ -317,7 +317,7 @@ namespace DRARITEC.State
                 .FirstOrDefault(s => s.UniqueId != null && s.UniqueId.Guid == group.SlotGuid);
             if (slot == null || movableObject.Slot == slot) return null;
             if (slot.AttachedMovableObject != null) return slot;
-            ((IDropDetector) slot).TryDrop(movableObject);
+            slot.TryDrop(movableObject);
             return null;
         }
 
