@@ -388,10 +388,10 @@ namespace DRARITEC.State
                 return;
             }
 
-            var releasOce = mobject as IReleasableMO;
-            if (releasOce != null)
+            var releasableMo = mobject as IReleasableMO;
+            if (releasableMo != null)
             {
-                _releasableMobjects.Add(releasOce);
+                _releasableMobjects.Add(releasableMo);
             }
 
             IncrementCount(mobject.name);
