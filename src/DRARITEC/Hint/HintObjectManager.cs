@@ -18,15 +18,15 @@ namespace DRARITEC.Hint
 
         public void CreateObject(float lifetime)
         {
-            var obj = Instantiate(_objectPrefab, transform);
-            obj.name = NameObject;
-            StartCoroutine(RemoveAfter(obj, lifetime));
+            var createdObject = Instantiate(_objectPrefab, transform);
+            createdObject.name = NameObject;
+            StartCoroutine(RemoveAfter(createdObject, lifetime));
         }
 
-        private IEnumerator RemoveAfter(GameObject obj, float lifetime)
+        private IEnumerator RemoveAfter(GameObject createdObject, float lifetime)
         {
             yield return new WaitForSeconds(lifetime);
-            Destroy(obj);
+            Destroy(createdObject);
             HintManager.TempObjects.Remove(NameObject);
         }
     }
