@@ -13,12 +13,12 @@ namespace DRARITEC.Common
     {
       plane.transform.position = UnityARMatrixOps.GetPosition(arPlaneAnchor.transform);
       plane.transform.rotation = UnityARMatrixOps.GetRotation(arPlaneAnchor.transform);
-      MeshFilter componentInChildren = plane.GetComponentInChildren<MeshFilter>();
+      MeshFilter meshFilter = plane.GetComponentInChildren<MeshFilter>();
       // Planes without a mesh child get only position and rotation.
-      if ((Object) componentInChildren != (Object) null)
+      if (meshFilter != null)
       {
-        ((Component) componentInChildren).gameObject.transform.localScale = new Vector3(arPlaneAnchor.extent.x * 0.1f, arPlaneAnchor.extent.y * 0.1f, arPlaneAnchor.extent.z * 0.1f);
-        ((Component) componentInChildren).gameObject.transform.localPosition = new Vector3(arPlaneAnchor.center.x, arPlaneAnchor.center.y, -arPlaneAnchor.center.z);
+        meshFilter.gameObject.transform.localScale = new Vector3(arPlaneAnchor.extent.x * 0.1f, arPlaneAnchor.extent.y * 0.1f, arPlaneAnchor.extent.z * 0.1f);
+        meshFilter.gameObject.transform.localPosition = new Vector3(arPlaneAnchor.center.x, arPlaneAnchor.center.y, -arPlaneAnchor.center.z);
       }
       return plane;
     }
