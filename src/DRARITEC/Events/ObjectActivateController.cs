@@ -31,7 +31,7 @@ namespace DRARITEC.Events
       for (Int32 index = 0; index < this.Objects.Length; ++index)
       {
         GameObject gameObject = this.Objects[index];
-        if (!((UnityEngine.Object) gameObject == (UnityEngine.Object) null))
+        if (!(gameObject == null))
         {
           IActivatable activatable = gameObject.GetComponent<IActivatable>();
           if (activatable != null)
@@ -40,38 +40,38 @@ namespace DRARITEC.Events
       }
       this._slotDropDetector = this.GetComponent<SlotDropDetector>();
       // The RequireComponent attribute guarantees this component is present.
-      this._slotDropDetector.OnSlotAcceptCallback += new Action<SlotDropDetector, MovableObject>(this.OnDrop);
-      this._slotDropDetector.OnSlotRejectedCallback += new Action<SlotDropDetector, MovableObject>(this.OnReject);
+      this._slotDropDetector.OnSlotAcceptCallback += this.OnDrop;
+      this._slotDropDetector.OnSlotRejectedCallback += this.OnReject;
     }
 
     private void OnReject(SlotDropDetector slotDropDetector, MovableObject movableObject)
     {
       // Exact name match, so an instance renamed with "(Clone)" does not match.
-      if (!((IEnumerable<String>) this.Activators).Contains<String>(movableObject.name))
+      if (!this.Activators.Contains(movableObject.name))
         return;
       // The dropped item performs the change through IActivating, and items without it are
       // ignored.
-      IActivating component = movableObject.GetComponent<IActivating>();
-      if (component == null)
+      IActivating activating = movableObject.GetComponent<IActivating>();
+      if (activating == null)
         return;
       foreach (IActivatable activatable in this.Activatables)
       {
         if (activatable != null)
-          component.Dectivate(activatable);
+          activating.Dectivate(activatable);
       }
     }
 
     private void OnDrop(SlotDropDetector slotDropDetector, MovableObject movableObject)
     {
-      if (!((IEnumerable<String>) this.Activators).Contains<String>(movableObject.name))
+      if (!this.Activators.Contains(movableObject.name))
         return;
-      IActivating component = movableObject.GetComponent<IActivating>();
-      if (component == null)
+      IActivating activating = movableObject.GetComponent<IActivating>();
+      if (activating == null)
         return;
       foreach (IActivatable activatable in this.Activatables)
       {
         if (activatable != null)
-          component.Activate(activatable);
+          activating.Activate(activatable);
       }
     }
   }
