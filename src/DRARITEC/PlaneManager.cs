@@ -137,8 +137,8 @@ namespace DRARITEC
                 // Two crosses with up give the horizontal direction back toward the camera. For a
                 // camera looking along +z: (0,0,1)×up = (-1,0,0), then ×up = (0,0,-1).
                 Vector3 cross = Vector3.Cross (cameraDirection, Vector3.up);
-                Vector3 up = Vector3.Cross (cross, Vector3.up);
-                rot = Quaternion.LookRotation (up, Vector3.up);
+                Vector3 towardCamera = Vector3.Cross (cross, Vector3.up);
+                rot = Quaternion.LookRotation (towardCamera, Vector3.up);
                 return true;
             }
 
@@ -174,22 +174,22 @@ namespace DRARITEC
                 planeByRay = new DetectedPlane(hit.point, hit.transform.rotation, hit.distance, hit.collider.gameObject);
             }
 
-            var detectSurfaceByHitTest = DetectSurfaceByHitTest();
+            var planeByHitTest = DetectSurfaceByHitTest();
 
             if (planeByRay == null)
             {
-                DetectedPlane = detectSurfaceByHitTest;
+                DetectedPlane = planeByHitTest;
                 return;
             }
 
-            if (detectSurfaceByHitTest == null)
+            if (planeByHitTest == null)
             {
                 DetectedPlane = planeByRay;
                 return;
             }
 
             // On equal distances the hit-test result is used.
-            DetectedPlane = planeByRay.Distance < detectSurfaceByHitTest.Distance ? planeByRay : detectSurfaceByHitTest;
+            DetectedPlane = planeByRay.Distance < planeByHitTest.Distance ? planeByRay : planeByHitTest;
         }
 
         private DetectedPlane DetectSurfaceByHitTest()
@@ -224,14 +224,14 @@ namespace DRARITEC
             for (int i = 0; i < distances.Length; i++)
             {
                 bool added = false;
-                foreach (var kvp in weightedDistances)
+                foreach (var group in weightedDistances)
                 {
-                    var mid = kvp.First / kvp.Second;
+                    var mid = group.First / group.Second;
                     var dst = distances[i];
                     if (mid - CombineDelta < dst && mid + CombineDelta > dst)
                     {
-                        kvp.First += dst;
-                        kvp.Second += 1;
+                        group.First += dst;
+                        group.Second += 1;
                         added = true;
                         break;
                     }
@@ -279,22 +279,22 @@ namespace DRARITEC
         private float HitTestAt(Vector2 pt)
         {
             // The ARKit hit test takes viewport coordinates in 0..1.
-            var screenPosition = Camera.main.ScreenToViewportPoint (pt);
+            var viewportPosition = Camera.main.ScreenToViewportPoint (pt);
 
             ARPoint point = new ARPoint {
-                x = screenPosition.x,
-                y = screenPosition.y
+                x = viewportPosition.x,
+                y = viewportPosition.y
             };
 
             // -1 signals no usable hit; the caller skips negative values.
             float distanceMax = -1f;
             foreach (var type in _resultTypes)
             {
-                var local = UnityARSessionNativeInterface.GetARSessionNativeInterface().HitTest(point, type);
-                if (!local.Any())
+                var hits = UnityARSessionNativeInterface.GetARSessionNativeInterface().HitTest(point, type);
+                if (!hits.Any())
                     continue;
 
-                foreach (var result in local)
+                foreach (var result in hits)
                 {
                     if ((UnityARMatrixOps.GetPosition(result.worldTransform) - Camera.main.transform.position).sqrMagnitude < MinDistance)
                         continue;
