@@ -26,7 +26,7 @@ public class CurtainController : SceneObject
 
   private void Start()
   {
-    this._curtain = this.transform.GetComponentsInChildren<RectTransform>().ToList<RectTransform>();
+    this._curtain = this.transform.GetComponentsInChildren<RectTransform>().ToList();
     // GetComponentsInChildren includes this object's own RectTransform, which must stay still.
     this._curtain.Remove(this.GetComponent<RectTransform>());
     this._halfWidth = this.UiController.GetComponent<RectTransform>().rect.width / 2f;
@@ -36,12 +36,12 @@ public class CurtainController : SceneObject
   {
     this._callback = callback;
     bool first = true;
-    this._curtain.ForEach((Action<RectTransform>) (c =>
+    this._curtain.ForEach(c =>
     {
       // The target x is lossyScale.x × localScale.x × half the UI width. For example, scales of 1
       // and 1 on a 1080-wide UI give 540.
-      float num = c.lossyScale.x * c.localScale.x * this._halfWidth;
-      c.DOMoveX(num, this._timeClose).OnComplete<Tweener>((TweenCallback) (() =>
+      float targetX = c.lossyScale.x * c.localScale.x * this._halfWidth;
+      c.DOMoveX(targetX, this._timeClose).OnComplete(() =>
       {
         // The first panel to finish is skipped, and every completion after it starts opening.
         if (first)
@@ -52,8 +52,8 @@ public class CurtainController : SceneObject
         {
           this.StartCoroutine(this.OpenCurtain());
         }
-      }));
-    }));
+      });
+    });
   }
 
   private IEnumerator OpenCurtain()
@@ -63,16 +63,16 @@ public class CurtainController : SceneObject
     if (this._callback != null)
     {
       this._callback();
-      this._callback = (Action) null;
+      this._callback = null;
     }
-    yield return (object) new WaitForSeconds(0.1f);
-    this._curtain.ForEach((Action<RectTransform>) (c =>
+    yield return new WaitForSeconds(0.1f);
+    this._curtain.ForEach(c =>
     {
       // Each panel moves left by its lossy scale times half the width, measured from where it now
       // is.
-      float num = c.position.x - c.lossyScale.x * this._halfWidth;
-      Debug.Log((object) num);
-      c.DOMoveX(num, this._timeOpen);
-    }));
+      float targetX = c.position.x - c.lossyScale.x * this._halfWidth;
+      Debug.Log(targetX);
+      c.DOMoveX(targetX, this._timeOpen);
+    });
   }
 }
