@@ -16,7 +16,7 @@ public class DisableGameObject : MonoBehaviour
 
   private IEnumerator WaitAndDisable()
   {
-    yield return (object) new WaitForSeconds(this._disableDelay);
+    yield return new WaitForSeconds(this._disableDelay);
     this.gameObject.SetActive(false);
   }
 }

@@ -17,7 +17,7 @@ public class TimeoutDisable : MonoBehaviour
     while (time > 0)
     {
       --time;
-      yield return (object) new WaitForSeconds(1f);
+      yield return new WaitForSeconds(1f);
     }
     this.gameObject.SetActive(false);
   }
