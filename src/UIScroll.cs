@@ -28,12 +28,12 @@ public class UIScroll : MonoBehaviour
         _timer += 0.01f;
         var amplitude = 1f;
         // Taking modulo 1 keeps each offset in [0,1), so the texture wraps.
-        float yScrollValue = _timer * _speedX % amplitude;
-        float xScrollValue = _timer * _speedY % amplitude;
+        float xScrollValue = _timer * _speedX % amplitude;
+        float yScrollValue = _timer * _speedY % amplitude;
         float total = _timer % (amplitude * _uv_tile.y);
 
-        rend.material.SetFloat("_OffsetX", yScrollValue);
-        rend.material.SetFloat("_OffsetY", xScrollValue);
+        rend.material.SetFloat("_OffsetX", xScrollValue);
+        rend.material.SetFloat("_OffsetY", yScrollValue);
     }
 
     private void OnDisable()
