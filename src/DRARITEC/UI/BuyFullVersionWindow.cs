@@ -196,8 +196,8 @@ namespace DRARITEC.UI
             {
                 // Random.Range with int bounds excludes the upper bound, so the index always falls
                 // within the list.
-                string str = list[UnityEngine.Random.Range(0, list.Count)];
-                SetBuyObject(str);
+                string productId = list[UnityEngine.Random.Range(0, list.Count)];
+                SetBuyObject(productId);
             }
            
         }
