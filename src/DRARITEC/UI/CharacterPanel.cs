@@ -36,14 +36,14 @@ namespace DRARITEC.UI
             bool initFirst = ObjectIndexer.PanelState.Characters.Count == 0;
 
             IEnumerable<string> currentOrder = null;
-            var curScene = SceneController.CurrentScene == Scenes.LOC_ARKIT.ToString();
+            var isArScene = SceneController.CurrentScene == Scenes.LOC_ARKIT.ToString();
             // In the AR scene the state is always rebuilt from the AR character list, replacing
             // any order kept from other scenes.
-            if (initFirst || curScene)
+            if (initFirst || isArScene)
             {
-                if (curScene)
+                if (isArScene)
                     ObjectIndexer.PanelState.Characters.Clear();
-                ObjectInfo[] characters = curScene ? ObjectIndexer.CharsARInfo : ObjectIndexer.CharsInfo;
+                ObjectInfo[] characters = isArScene ? ObjectIndexer.CharsARInfo : ObjectIndexer.CharsInfo;
                 foreach (ObjectInfo character in characters)
                 {
                     ObjectIndexer.PanelState.Characters.Add(character.Name, character.OriginalScene);
@@ -68,14 +68,14 @@ namespace DRARITEC.UI
                 // a live object.
                 var mo = (CharacterMovableObject)ObjectIndexer.GetAllChar.First(mo_ => mo_ != null && mo_.name == charName);
 
-                if (curScene)
+                if (isArScene)
                 {
                     // The AR copy takes the disable and panel flags from its non-AR counterpart,
                     // whose name lacks the "AR_" prefix, and the counterpart is then destroyed.
-                    var mo_ = (CharacterMovableObject)ObjectIndexer.AllCharacters.First(mo2 => mo2 != null && mo2.name == charName.Replace("AR_", String.Empty));
-                    mo.IsDisable = mo_.IsDisable;
-                    mo.IsHidePanel = mo_.IsHidePanel;
-                    Destroy(mo_.gameObject);
+                    var nonArCharacter = (CharacterMovableObject)ObjectIndexer.AllCharacters.First(mo2 => mo2 != null && mo2.name == charName.Replace("AR_", String.Empty));
+                    mo.IsDisable = nonArCharacter.IsDisable;
+                    mo.IsHidePanel = nonArCharacter.IsHidePanel;
+                    Destroy(nonArCharacter.gameObject);
                 }
 
                 // Sort indices follow the iteration order starting from 0, including characters
