@@ -70,13 +70,13 @@ namespace DRARITEC.UI
                 currentOrder = ObjectIndexer.PanelState.Clothes.Keys;
             List<MovableObject> movableObjects = new List<MovableObject>();
             int sort = 0;
-            foreach (string charName in currentOrder)
+            foreach (string clothName in currentOrder)
             {
                 // Objects flagged LasSlot are skipped, so each name resolves to one object; First
                 // throws if none is found.
-                MovableObject mo = ObjectIndexer.AllClothes.First(mo_ => mo_ != null && mo_.name == charName && !mo_.LasSlot);
+                MovableObject mo = ObjectIndexer.AllClothes.First(mo_ => mo_ != null && mo_.name == clothName && !mo_.LasSlot);
                 mo.SetSortIndex(sort++);
-                if (ObjectIndexer.PanelState.Clothes[charName] != SceneController.CurrentScene)
+                if (ObjectIndexer.PanelState.Clothes[clothName] != SceneController.CurrentScene)
                 {
                     movableObjects.Add(mo);
                 }
