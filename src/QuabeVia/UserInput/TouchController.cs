@@ -90,12 +90,12 @@ namespace QuabeVia.UserInput
 
             // Walks a snapshot, because fingers that lifted are removed from _touches inside the
             // loop.
-            List<UnityEngine.Touch> toRemove = new List<UnityEngine.Touch>(_touches);
+            List<UnityEngine.Touch> snapshot = new List<UnityEngine.Touch>(_touches);
             
             // Перебираем пальцы
-            for (int index = 0, count = toRemove.Count; index < count; index++)
+            for (int index = 0, count = snapshot.Count; index < count; index++)
             {
-                UnityEngine.Touch touch = toRemove[index];
+                UnityEngine.Touch touch = snapshot[index];
                 // Не обрабатываем свернувшиеся пальцы НО они нужны при перебирании.
                 if (!InputController.Touches.Any(t => t.fingerId == touch.fingerId))
                 {
