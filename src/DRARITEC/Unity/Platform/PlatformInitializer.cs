@@ -24,9 +24,9 @@ namespace DRARITEC.Unity.Platform {
 			Debug.Log("Device settings: " + settings);
 
 			// IndexOf returns -1 when the profile name is not among the project's quality levels.
-			var num = Array.IndexOf(QualitySettings.names, settings.QualityProfile);
-			Debug.Log("Quality level: " + num);
-			QualitySettings.SetQualityLevel(num);
+			var qualityLevel = Array.IndexOf(QualitySettings.names, settings.QualityProfile);
+			Debug.Log("Quality level: " + qualityLevel);
+			QualitySettings.SetQualityLevel(qualityLevel);
 			Application.targetFrameRate = settings.TargetFPS;
 		}
 
