@@ -140,10 +140,10 @@ namespace DRARITEC.Unity.Platform
 
 					// The ModelName cell is anchored as a whole-string regex, so a row like
 					// "SM-G9.*" matches every model starting with "SM-G9".
-					var name = "^" + FindValue("ModelName", headers, lineParts) + "$";
+					var pattern = "^" + FindValue("ModelName", headers, lineParts) + "$";
 					// The plain comparison uses the anchored pattern, so the regex is what
 					// actually matches in practice.
-					if (string.Compare(ModelName, name, true) == 0 || Regex.IsMatch(ModelName, name, RegexOptions.IgnoreCase))
+					if (string.Compare(ModelName, pattern, true) == 0 || Regex.IsMatch(ModelName, pattern, RegexOptions.IgnoreCase))
 					{
 						var dict = new Dictionary<string, string>();
 						for (int i = 0; i < headers.Length; i++)
