@@ -61,9 +61,9 @@ namespace DRARITEC.Unity
 			{
 				a.Play();
 			}
-			foreach (var IControlableFX in _cachedFXs)
+			foreach (var fx in _cachedFXs)
 			{
-				IControlableFX.Play();
+				fx.Play();
 			}
 			foreach (var anim in _cachedAnimators)
 			{
