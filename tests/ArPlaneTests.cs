@@ -15,7 +15,7 @@ using Xunit;
 namespace Tests
 {
     /// <summary>
-    /// Jobs 4 and 5: the AR plane at screen centre, and characters placed on it.
+    /// The AR plane at screen centre, and characters placed on it.
     /// </summary>
     public class ArPlaneTests
     {

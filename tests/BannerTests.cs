@@ -16,7 +16,7 @@ using Xunit;
 namespace Tests
 {
     /// <summary>
-    /// Job 13: cross-promotion banners and ads, from the start and BannerController.ShowBanner, with
+    /// Cross-promotion banners and ads, from the start and BannerController.ShowBanner, with
     /// the stand-in server giving the settings, banners and pictures and receiving the statistics.
     /// </summary>
     public class BannerTests : IDisposable

@@ -12,7 +12,7 @@ using Xunit;
 namespace Tests
 {
     /// <summary>
-    /// Job 9: hints from Config/HintsConfig in the room scene, with the bear's head and hand slots.
+    /// Hints from Config/HintsConfig in the room scene, with the bear's head and hand slots.
     /// </summary>
     public class HintTests
     {

@@ -16,7 +16,7 @@ using Xunit;
 namespace Tests
 {
     /// <summary>
-    /// Jobs 1 and 2: item rules from Config/MainConfig, scene indexing and item limits.
+    /// Item rules from Config/MainConfig, scene indexing and item limits.
     /// </summary>
     public class ItemsIndexingTests
     {
@@ -43,7 +43,7 @@ namespace Tests
             return _scene.Spawner.Spawn(name, Vector3.zero, Quaternion.identity, extra, SpawnReason.Generator);
         }
 
-        // Job 1 through the game: MovableObject asks IItemsConfig (the bootstrap's ItemsConfig).
+        // Item rules through the game: MovableObject asks IItemsConfig (the bootstrap's ItemsConfig).
         [Fact]
         public void PlacementFollowsTheItemRulesOfTheConfig()
         {
@@ -118,7 +118,7 @@ namespace Tests
             Assert.False(config.IsItemUsingAsSubject("PROP_Key"));
         }
 
-        // Job 2 through the game: the start indexes the scene, the spawner counts extra copies.
+        // Indexing and limits through the game: the start indexes the scene, the spawner counts extra copies.
         [Fact]
         public void TheStartIndexesTheSceneAndTheSpawnerKeepsExtrasWithinTheirLimit()
         {

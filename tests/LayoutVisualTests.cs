@@ -12,7 +12,7 @@ using Xunit;
 
 namespace Tests
 {
-    /// <summary>Jobs 18-20: UI layout, visual effects, timers, visibility and sound.</summary>
+    /// <summary>UI layout, visual effects, timers, visibility and sound.</summary>
     public class LayoutVisualTests
     {
         private static void Near(Vector2 expected, Vector2 actual)

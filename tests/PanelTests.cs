@@ -12,7 +12,7 @@ using Xunit;
 namespace Tests
 {
     /// <summary>
-    /// Job 10: the character and cloth panels, filled when the serializer's Load sends ManualStart.
+    /// The character and cloth panels, filled when the serializer's Load sends ManualStart.
     /// </summary>
     public class PanelTests
     {

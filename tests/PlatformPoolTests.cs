@@ -15,7 +15,7 @@ using Xunit;
 
 namespace Tests
 {
-    /// <summary>Jobs 14-17: platform setup, pool and effects, animator states, compact textures.</summary>
+    /// <summary>Platform setup, pool and effects, animator states, compact textures.</summary>
     public class PlatformPoolTests
     {
         /// <summary>Device detects once per process (static constructor): run its detection again.</summary>

@@ -17,7 +17,7 @@ using Xunit;
 namespace Tests
 {
     /// <summary>
-    /// Jobs 11 and 12: the buy window and in-app purchases, against the unpaid store stand-in and the
+    /// The buy window and in-app purchases, against the unpaid store stand-in and the
     /// validation stand-in server (which refuses unless a test sets AcceptReceipts).
     /// </summary>
     public class PurchaseTests : IDisposable

@@ -14,7 +14,7 @@ using Xunit;
 namespace Tests
 {
     /// <summary>
-    /// Job 3: PlayerPrefsStateSerializer saves scenes and the panel, and the start's Load restores
+    /// PlayerPrefsStateSerializer saves scenes and the panel, and the start's Load restores
     /// them in each of its branches.
     /// </summary>
     public class SaveLoadTests
