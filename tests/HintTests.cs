@@ -157,7 +157,7 @@ namespace Tests
             hints.DebugHint = other; // the inspector's pick for the next draw
             StepUntil(() => hints.DebugHint == null);
 
-            Assert.Null((object) other.Owner);
+            Assert.Null(other.Owner);
             Assert.False(other.IsVisible);
             Assert.Same(first, hints.LastHintInstance);
         }

@@ -205,7 +205,7 @@ namespace Tests
             // A copy held in a slot can't be released; a bulb isn't releasable at all.
             var slot = ExampleScene.Child(_scene.Static, "Hook").AddComponent<SlotDropDetector>();
             slot.TryDrop(third);
-            ((IDropDetector) ExampleScene.Child(_scene.Static, "Hook2").AddComponent<SlotDropDetector>())
+            ExampleScene.Child(_scene.Static, "Hook2").AddComponent<SlotDropDetector>()
                 .TryDrop(copies.Single(c => c.gameObject.activeSelf));
             Assert.False(indexer.TryToRelease("PROP_Ball"));
             Assert.NotNull(Spawn("PROP_Bulb"));
