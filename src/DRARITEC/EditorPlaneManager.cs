@@ -81,12 +81,12 @@ namespace DRARITEC
                 Vector3 cameraNormal = pos - Camera.main.transform.position;
 
                 // ortho is horizontal and perpendicular to the view ray, so crossing it with up
-                // again gives a horizontal direction along the view's heading.
+                // again gives the horizontal direction back toward the camera.
                 Vector3 ortho = Vector3.Cross(cameraNormal, Vector3.up);
-                Vector3 surfaceNormal = Vector3.Cross(ortho, Vector3.up);
-                // Facing surfaceNormal with up as up keeps the marker upright and turned to match
-                // the camera's horizontal heading.
-                rot = Quaternion.LookRotation(surfaceNormal, Vector3.up);
+                Vector3 towardCamera = Vector3.Cross(ortho, Vector3.up);
+                // Facing towardCamera with up as up keeps the marker upright and turned to face the
+                // camera.
+                rot = Quaternion.LookRotation(towardCamera, Vector3.up);
 
                 return true;
             }
