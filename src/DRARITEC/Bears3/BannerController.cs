@@ -22,8 +22,8 @@ namespace DRARITEC.Bears3
 
     private void Start()
     {
-      QuaroLorMain.Instance.InternetNotReachable += new Action(this.InternetNotReachable);
-      QuaroLorMain.Instance.BannerShownRef += new Action<String, GameObject>(this.BannerShown);
+      QuaroLorMain.Instance.InternetNotReachable += this.InternetNotReachable;
+      QuaroLorMain.Instance.BannerShownRef += this.BannerShown;
     }
 
     public void ShowBanner()
